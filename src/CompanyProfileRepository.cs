@@ -1,9 +1,5 @@
-using valdaRia.Core.Domain.InputModels;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.ViewModels;
-using valdaRia.Core.Domain.Extensions;
-using valdaRia.Core.Domain.Lists;
-using valdaRia.Core.Domain.Models.InputModels;
 using valdaRia.Domain.Core.Interfaces;
 using valdaRia.Domain.Core.Models;
 using Microsoft.EntityFrameworkCore;

@@ -129,7 +129,7 @@ public class CompanyRepository : Repository<Company>, ICompanyRepository
         var statements = dataAdapter.CreateSqlStatement("dbo.CompanySummary(@keyword)",
             adapterRequest,
             out var parameters,
-            fields: "*");
+            select: "*");
 
         // Added after statement creation because the table function's @keyword is not a parameter
         // the adapter knows about.

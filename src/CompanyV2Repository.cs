@@ -1,7 +1,6 @@
 using System.Data;
 using System.Reflection.Metadata;
 using Dapper;
-using valdaRia.Core.Data.Utilities;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models;
 using valdaRia.Core.Domain.ViewModels;

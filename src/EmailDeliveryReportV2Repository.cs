@@ -3,7 +3,6 @@ using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Domain.Core.ViewModels;
-using valdaRia.EntityFrameworkCore;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json;

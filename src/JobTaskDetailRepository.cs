@@ -6,7 +6,6 @@ using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Domain.Core;
 using valdaRia.Domain.Core.Dtos;
 using valdaRia.Domain.Core.Enums;
-using valdaRia.Domain.Core.Exceptions;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Domain.Core.ViewModels;
 using LinqKit;

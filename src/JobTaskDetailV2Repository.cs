@@ -32,7 +32,7 @@ public class JobTaskDetailV2Repository(
         var safeCompanyCode = companyCode?.Replace("'", "''");
         return request
             .CreateSqlStatement<JobTaskDetailSummary>($"dbo.TvfJobTaskDetails('{safeTaxNo}', '{safeCompanyCode}', '{dateLimit:yyy-MM-dd}', '{range}')",
-                "DocumentNo", distinct: false, predicate: "")
+                "DocumentNo", distinct: false, whereCondition: "")
             .ToMuiDataGridResponseAsync<JobTaskDetailSummary>(Db, request);
     }
 
@@ -243,7 +243,7 @@ public class JobTaskDetailV2Repository(
         // The company code is quoted into the predicate text, so single quotes are doubled.
         var safeCompanyCode = companyCode?.Replace("'", "''");
         return query.CreateSqlStatement<ReportJobTaskDetailCount>("[dbo].[vwJobTaskDetailCount]", "CompanyCode", distinct: false,
-            predicate: "CompanyCode = '" + safeCompanyCode + "'").ToMuiDataGridResponseAsync(Db, query);
+            whereCondition: "CompanyCode = '" + safeCompanyCode + "'").ToMuiDataGridResponseAsync(Db, query);
     }
 
     public async Task<DataImportModel> RemoveExistedDocument(string? companyCode, DataImportModel? model)

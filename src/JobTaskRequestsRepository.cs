@@ -97,7 +97,7 @@ namespace valdaRia.Core.Data.Repository
         public Task<MuiDataGridResponse<JobTaskRequestSummary>> GetJobRequestSummaries(string companyCode,
             MuiDataGridQueryOption query) =>
             query.CreateSqlStatement<JobTaskRequestSummary>("[dbo].[JobTaskRequests]", "CompanyCode",
-                    filter: $"CompanyCode = '{companyCode?.Replace("'", "''")}'")
+                    whereCondition: $"CompanyCode = '{companyCode?.Replace("'", "''")}'")
                 .ToMuiDataGridResponseAsync<JobTaskRequestSummary>(_context, query);
         public async Task<bool> UpdateLineUserIdByGuestGuIdAsync(string lineUserId, string guestGuId)
         {

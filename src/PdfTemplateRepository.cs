@@ -1,13 +1,12 @@
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Domain.Core.Models;
-using valdaRia.EntityFrameworkCore.Repository;
 using Microsoft.EntityFrameworkCore;
 
 namespace valdaRia.Core.Data.Repository
 {
     public class PdfTemplateRepository : Repository<PdfTemplate>, IPdfTemplateRepository
     {
-        public PdfTemplateRepository(Domain.Core.Models.ValdaRiaDbContext context)
+        public PdfTemplateRepository(ValdaRiaDbContext context)
             : base(context)
         {
         }

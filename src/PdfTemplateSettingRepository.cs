@@ -1,13 +1,12 @@
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Domain.Core.Models;
-using valdaRia.EntityFrameworkCore.Repository;
 using Microsoft.EntityFrameworkCore;
 
 namespace valdaRia.Core.Data.Repository
 {
     public class PdfTemplateSettingRepository : Repository<PdfTemplateSetting>, IPdfTemplateSettingRepository
     {
-        public PdfTemplateSettingRepository(Domain.Core.Models.ValdaRiaDbContext context)
+        public PdfTemplateSettingRepository(ValdaRiaDbContext context)
             : base(context)
         {
         }

@@ -1,13 +1,12 @@
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Domain.Core.Models;
-using valdaRia.EntityFrameworkCore.Repository;
 using Microsoft.EntityFrameworkCore;
 
 namespace valdaRia.Core.Data.Repository
 {
     public class PostRepository : Repository<Post>, IPostRepository
     {
-        public PostRepository(Domain.Core.Models.ValdaRiaDbContext context)
+        public PostRepository(ValdaRiaDbContext context)
             : base(context)
         {
 

@@ -182,7 +182,7 @@ namespace valdaRia.Core.Data.Repository
                 product.ExternalSftphost = productData.ExternalSftphost;
                 product.ExternalSftpport = productData.ExternalSftpport;
                 product.ExternalSftpusername = productData.ExternalSftpusername;
-                product.ExternalSftppassword = productData.ExternalSftppath;
+                product.ExternalSftppassword = productData.ExternalSftppassword;
                 product.ExternalSftppath = productData.ExternalSftppath;
                 product.PdfNameFormat = productData.PdfNameFormat;
                 product.XmlNameFormat = productData.XmlNameFormat;

@@ -133,14 +133,24 @@ namespace valdaRia.Core.Data.Repository
         /// </summary>
         public virtual void Remove(TEntity id)
         {
-            // The entity itself is passed to Find as the key value, so this works only where Find
-            // accepts it; if Find returns null, Remove receives null.
-            DbSet.Remove(DbSet.Find(id));
+            DbSet.Remove(id);
         }
 
         public virtual void Remove(IEnumerable<TEntity> entities)
         {
             DbSet.RemoveRange(entities);
+        }
+
+        /// <summary>
+        /// Builds an UPDATE of the rows the query selects, ending in an open SET clause to which
+        /// the caller appends its assignments. The query's values come first, declared as the
+        /// provider's ToQueryString declares them, so the text runs without parameters.
+        /// </summary>
+        protected string CreateSqlStatement(Func<IQueryable<TEntity>, IQueryable<TEntity>> query)
+        {
+            var queryString = query(DbSet.AsNoTracking()).ToQueryString();
+            var select = queryString.IndexOf("SELECT ", StringComparison.Ordinal);
+            return $"{queryString[..select]}WITH [T] AS ({queryString[select..]}) UPDATE [T] SET ";
         }
 
         /// <summary>

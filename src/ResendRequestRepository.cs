@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using Dapper;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models;
-using valdaRia.Core.Domain.Models.Views;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Domain.Core.ViewModels;
 using Mapster;

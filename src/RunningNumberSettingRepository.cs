@@ -1,7 +1,6 @@
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models;
 using valdaRia.Core.Domain.Models.Enums;
-using valdaRia.Domain.Core.Helper;
 using valdaRia.Domain.Core.Models;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -2,7 +2,6 @@ using System.Data;
 using Dapper;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models;
-using EntityFrameworkQueryableExtensions = valdaRia.EntityFrameworkCore.EntityFrameworkQueryableExtensions;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Domain.Core.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -1,6 +1,5 @@
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Domain.Core.Models;
-using EntityFrameworkQueryableExtensions = valdaRia.EntityFrameworkCore.EntityFrameworkQueryableExtensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 

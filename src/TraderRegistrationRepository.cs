@@ -1,5 +1,4 @@
 using AutoMapper;
-using valdaRia.Core.Domain.Extensions;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Domain.Core.Models;

@@ -1,8 +1,6 @@
 using Dapper;
-using valdaRia.Core.Data.Constant;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models;
-using valdaRia.Core.Library.Helper;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Domain.Core.ViewModels;
 using Microsoft.EntityFrameworkCore;

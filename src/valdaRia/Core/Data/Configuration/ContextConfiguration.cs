@@ -119,6 +119,7 @@ namespace valdaRia.Core.Data.Configuration
             services.AddScoped<IVersionRepository, VersionRepository>();
             services.AddScoped<IRunningNumberSettingRepository, RunningNumberSettingRepository>();
             services.AddScoped<IWebHookActivityRepository, WebHookActivityRepository>();            
+            services.AddScoped<ISubscriptionV2Repository, SubscriptionV2Repository>();
         }
     }
 

@@ -1,0 +1,13 @@
+namespace valdaRia.Domain.Core.Models
+{
+    public class PdfTemplateContent
+    {
+        public int PdfTemplateContentId { get; set; }
+        public int PdfTemplateId { get; set; }
+        public int DisplayTemplateId { get; set; }
+        public string LanguageCode { get; set; }
+        public int Version { get; set; }
+        public string Content { get; set; }
+        public bool IsActive { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace valdaRia.Domain.Core.Models
+{
+    public class Post
+    {
+        public int Id { get; set; }
+        public string PostCode { get; set; }
+        public string SubDistrictCode { get; set; }
+        public SubDistrict SubDistrictCodeNavigation { get; set; }
+    }
+}

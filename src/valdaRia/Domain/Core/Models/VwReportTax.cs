@@ -1,0 +1,18 @@
+namespace valdaRia.Domain.Core.Models
+{
+    /// <summary>
+    /// Row of the view dbo.vwReportTax: one issued document.
+    /// </summary>
+    public class VwReportTax
+    {
+        public string CompanyCode { get; set; }
+        public string EtaxNo { get; set; }
+        public string DocumentNo { get; set; }
+        public string DocumentType { get; set; }
+        public DateTime? DateDocument { get; set; }
+        public string BuyerTaxNo { get; set; }
+        public string BuyerName { get; set; }
+        public decimal TotalAmount { get; set; }
+        public decimal VatAmount { get; set; }
+    }
+}
