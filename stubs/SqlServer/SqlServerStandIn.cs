@@ -105,6 +105,12 @@ namespace SqlServer
             // T-SQL functions SQLite lacks (ISNULL is rewritten to IFNULL; SQLite has CONCAT).
             Sqlite.CreateFunction("getdate", () => DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture));
             Sqlite.CreateFunction("len", (string value) => value?.TrimEnd(' ').Length);
+            Sqlite.CreateFunction("year", (string date) => date == null ? (int?)null : ParseDate(date).Year);
+            Sqlite.CreateFunction("month", (string date) => date == null ? (int?)null : ParseDate(date).Month);
+            Sqlite.CreateFunction("day", (string date) => date == null ? (int?)null : ParseDate(date).Day);
+            Sqlite.CreateFunction("datefromparts", (int? year, int? month, int? day) =>
+                year == null || month == null || day == null ? null : new DateTime(year.Value, month.Value, day.Value).ToString(DateFormat, CultureInfo.InvariantCulture));
+            Sqlite.CreateFunction("dateadd", (string part, long? number, string date) => number == null || date == null ? null : DateAdd(part, (int)number, ParseDate(date)).ToString(DateFormat, CultureInfo.InvariantCulture));
             // What EF Core's SQLite provider registers itself only when its connection is a SqliteConnection.
             Sqlite.CreateFunction("regexp", (string pattern, string input) => pattern == null || input == null ? (bool?)null : Regex.IsMatch(input, pattern), true);
             Sqlite.CreateFunction("ef_mod", (object dividend, object divisor) => dividend is null or DBNull || divisor is null or DBNull ? null
@@ -122,6 +128,19 @@ namespace SqlServer
                 acc => acc.Count == 0 ? (decimal?)null : acc.Sum / acc.Count, true);
             Sqlite.CreateCollation("EF_DECIMAL", (x, y) => decimal.Compare(ParseDecimal(x), ParseDecimal(y)));
         }
+
+        private static DateTime ParseDate(string text) => DateTime.Parse(text, CultureInfo.InvariantCulture);
+
+        private static DateTime DateAdd(string part, int number, DateTime date) => part.ToLowerInvariant() switch
+        {
+            "year" or "yy" or "yyyy" => date.AddYears(number),
+            "month" or "mm" or "m" => date.AddMonths(number),
+            "day" or "dd" or "d" => date.AddDays(number),
+            "hour" or "hh" => date.AddHours(number),
+            "minute" or "mi" or "n" => date.AddMinutes(number),
+            "second" or "ss" or "s" => date.AddSeconds(number),
+            _ => throw new InvalidOperationException($"DATEADD: the stand-in has no date part '{part}'."),
+        };
 
         private static decimal ParseDecimal(string text) => decimal.Parse(text, NumberStyles.Number, CultureInfo.InvariantCulture);
     }

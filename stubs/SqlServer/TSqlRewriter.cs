@@ -12,7 +12,7 @@ namespace SqlServer
 
         /// <summary>All rewrites of a command text, in order.</summary>
         internal static string Rewrite(string sql, IReadOnlyDictionary<string, SqlRoutine> functions) =>
-            WithUpdate(Concatenation(UnicodePrefix(IsNull(OffsetFetch(ExpandFunctions(DropSchema(sql), functions))))));
+            WithUpdate(Concatenation(UnicodePrefix(DateUnit(IsNull(OffsetFetch(ExpandFunctions(DropSchema(sql), functions)))))));
 
         // [dbo]. and dbo. prefixes are dropped: SQLite has one schema.
         internal static string DropSchema(string sql) => Replace(sql, @"(?<![\w.\]""@#$])(?:\[dbo\]|dbo)\s*\.\s*(?=[\[\w])", _ => "");
@@ -24,6 +24,9 @@ namespace SqlServer
 
         // ISNULL(a, b) → IFNULL(a, b): ISNULL is an operator keyword in SQLite.
         internal static string IsNull(string sql) => Replace(sql, @"(?<![\w@#$.""\]])ISNULL(?=\s*\()", _ => "IFNULL");
+
+        // DATEADD(DAY, n, d) → DATEADD('DAY', n, d): the date part becomes text for the function the stand-in registers.
+        internal static string DateUnit(string sql) => Replace(sql, @"(?<![\w@#$.""\]])DATEADD\s*\(\s*(\w+)\s*,", m => $"DATEADD('{m.Groups[1].Value}',");
 
         // N'text' → 'text': SQLite strings are Unicode already.
         internal static string UnicodePrefix(string sql) => Replace(sql, @"(?<![\w@#$""\]])N(?=')", _ => "");
