@@ -1,0 +1,186 @@
+using Microsoft.EntityFrameworkCore;
+using valdaRia.Core.Domain.Interfaces;
+using valdaRia.Core.Domain.Models;
+using valdaRia.Domain.Core.Models;
+using valdaRia.Domain.Core.ViewModels;
+using Xunit;
+
+namespace valdaRia.Core.Data.Tests;
+
+/// <summary>Products V1, template tokens, users and their product authorizations.</summary>
+public class ProductUserJobTests
+{
+    [Theory]
+    [InlineData(null, false, 1)]
+    [InlineData(false, true, 30)]
+    public async Task AddProductPacksTheFlagsWithXmlOnUnlessOff(bool? xml, bool others, int flag)
+    {
+        using var db = new TestDb();
+        var form = new ProductViewModel { CompanyCode = "A", ProductCode = "P", IsXml = xml, IsPdf = others, IsPdfa3 = others, IsSigning = others, IsPrinting = others };
+        Assert.True(await db.Get<IProductRepository>().AddProduct(form, "admin", 7));
+
+        var p = db.Context.Products.AsNoTracking().Single();
+        Assert.Equal((flag, "0007", true, "admin"), (p.WorkingFlag, p.TemplateNo, p.IsActive, p.CreatedBy));
+    }
+
+    [Fact]
+    public async Task UpdateProductCopiesTheFormAndToken()
+    {
+        using var db = new TestDb();
+        db.Seed(JobRows.Product("A", "P"), JobRows.Token("old", "A"));
+        var repo = db.Get<IProductRepository>();
+        var form = new ProductViewModel { CompanyCode = "A", ProductCode = "P", TemplateNo = "0001", ProductName = "Invoice", IsPdf = true, TemplateTokens = [new TemplateTokenItem { Token = "new" }] };
+
+        Assert.True(await repo.UpdateProduct(form, "editor"));
+        Assert.False(await repo.UpdateProduct(null, "editor"));
+        var p = db.Context.Products.AsNoTracking().Single();
+        Assert.Equal(("Invoice", 3, "editor"), (p.ProductName, p.WorkingFlag, p.ModifiedBy));
+        Assert.Equal("new", db.Context.TemplateTokens.AsNoTracking().Single().Token);
+    }
+
+    [Fact]
+    public async Task UpdateProductInActiveTogglesProductAndTokens()
+    {
+        using var db = new TestDb();
+        db.Seed(JobRows.Product("A", "P"), JobRows.Token("t", "A"));
+        var repo = db.Get<IProductRepository>();
+
+        Assert.False(await repo.UpdateProductInActive(new ProductViewModel { CompanyCode = "B", ProductCode = "P" }, "u"));
+        Assert.True(await repo.UpdateProductInActive(new ProductViewModel { CompanyCode = "A", ProductCode = "P" }, "u"));
+        Assert.False(db.Context.Products.AsNoTracking().Single().IsActive);
+        Assert.False(db.Context.TemplateTokens.AsNoTracking().Single().IsActive);
+    }
+
+    [Fact]
+    public async Task ProductLookupsAndCompanyFlag()
+    {
+        using var db = new TestDb();
+        var p2 = JobRows.Product("A", "P", "0002");
+        (p2.SubDomain, p2.CompanyProfileCode) = ("shop", "B1");
+        db.Seed(JobRows.Product("A", "P"), p2, JobRows.Product("B", "Q"));
+        var repo = db.Get<IProductRepository>();
+
+        Assert.Equal(["0002", "0002", "0002", "0002", "0001"], new[] {
+            (await repo.GetCompanyProductByKey("A", "P", "0002")).TemplateNo, (await repo.GetProductBySubDomain("shop")).TemplateNo,
+            (await repo.GetProductByCompanyProfileCode("A", "B1")).TemplateNo, (await repo.GetProductDetailByCompany("P", "A", "0002")).TemplateNo,
+            (await repo.GetProductDetailByCompany("P", "A")).TemplateNo });
+        Assert.Equal("B", (await repo.GetProductByCodeAsync("Q")).CompanyCode);
+        Assert.Equal(3, (await repo.GetByCodeAsync(["P", "Q"])).Count);
+        Assert.Null(await repo.GetByCodeAsync([]));
+
+        Assert.True(await repo.UpdateProductInActiveByCompanyCode("A", "u", null));
+        Assert.False(await repo.UpdateProductInActiveByCompanyCode("X", "u", false));
+        Assert.Equal([null, null], (await repo.GetProductByCompany("A")).Select(p => p.IsActive));
+    }
+
+    [Fact]
+    public async Task TemplateTokenLookups()
+    {
+        using var db = new TestDb();
+        var second = JobRows.Token("t2", "A", "P", active: false);
+        second.TemplateNo = "0002";
+        db.Seed(second, JobRows.Token("t1", "A"), JobRows.Token("t3", "B", "Q"));
+        var repo = db.Get<ITemplateTokenRepository>();
+
+        Assert.Equal(["t1", "t2", "t2", "t1", "A", "", "", "t3"], new[] {
+            (await repo.GetByToken("t1")).Token, (await repo.GetTokenByKey("P", "0002")).Token, (await repo.GetTokenByKey("P", null)).Token,
+            await repo.GetFirstTokenByCompanyCodeAsync("A"), await repo.GetCompanyCodeByTokenAsync("t2"), await repo.GetCompanyCodeByTokenAsync("x"),
+            await repo.GetFirstTokenByCompanyCodeAsync("X"), (await repo.GetByProductCode("Q")).Token });
+        Assert.Equal(3, await repo.CountTemplateToken());
+        Assert.Equal(["Q"], (await repo.GetByProductCodes(["Q", "R"])).Keys);
+    }
+
+    [Fact]
+    public async Task TokenAddStartsActiveInActiveTogglesOrSets()
+    {
+        using var db = new TestDb();
+        var repo = db.Get<ITemplateTokenRepository>();
+
+        Assert.True((await repo.AddTemplateToken(JobRows.Token("t", "A", active: false), "admin")).IsActive);
+        Assert.True(await repo.UpdateTemplateTokenInActive("t", "u"));
+        Assert.False(await repo.UpdateTemplateTokenInActive("x", "u"));
+        Assert.False(db.Context.TemplateTokens.AsNoTracking().Single().IsActive);
+        Assert.True(await repo.UpdateTemplateTokenInActiveByCompanyCode("A", "u", true));
+        Assert.False(await repo.UpdateTemplateTokenInActiveByCompanyCode("X", "u", true));
+        Assert.True(db.Context.TemplateTokens.AsNoTracking().Single().IsActive);
+    }
+
+    [Fact]
+    public async Task AuthorizationCreatedOnceListedByUserOrProduct()
+    {
+        using var db = new TestDb();
+        db.Seed(JobRows.Auth("v", "P2", active: false));
+        var repo = db.Get<IUserAuthorizationRepository>();
+
+        Assert.True(await repo.CreateUserAuthorization("u", "P1", "Sales", "admin"));
+        Assert.False(await repo.CreateUserAuthorization("u", "P2", "Sales", "admin"));
+        Assert.Equal(["P1"], (await repo.GetByUserId("u")).Select(a => a.ProductCode));
+        Assert.Empty(await repo.GetByUserId("v"));
+        Assert.Equal(2, (await repo.GetByProductCode(["P1", "P2"])).Count);
+    }
+
+    [Fact]
+    public async Task UpdateProductUserAuthorizationMovesOrRenames()
+    {
+        using var db = new TestDb();
+        db.Seed(JobRows.Auth("u", "P1"), JobRows.Auth("u", "P2", active: false), JobRows.Auth("v", "P1"));
+        var repo = db.Get<IUserAuthorizationRepository>();
+
+        Task<bool> Move(string user, string from, string to, string section) =>
+            repo.UpdateProductUserAuthorization([new ProductUserAuth { UserId = user, PreviusProductCode = from, ProductCode = to, SectionName = section }], "admin");
+
+        Assert.True(await Move("u", "P1", "P2", "S"));
+        Assert.True(await Move("v", "P1", "P3", "S"));
+        Assert.True(await Move("u", "P2", "P2", "T"));
+
+        Assert.Equal(["u P1 False ", "u P2 True T", "v P1 False ", "v P3 True S"], db.Context.UserAuthorizations.AsNoTracking()
+            .OrderBy(a => a.UserId).ThenBy(a => a.ProductCode).AsEnumerable().Select(a => $"{a.UserId} {a.ProductCode} {a.IsActive} {a.SectionName}"));
+    }
+
+    [Fact]
+    public async Task AuthorizationInActiveTogglesOrSets()
+    {
+        using var db = new TestDb();
+        db.Seed(JobRows.Auth("u", "P1"), JobRows.Auth("u", "P2", active: null));
+        var repo = db.Get<IUserAuthorizationRepository>();
+        bool?[] Flags() => db.Context.UserAuthorizations.AsNoTracking().OrderBy(a => a.Id).Select(a => a.IsActive).ToArray();
+
+        Assert.True(await repo.UpdateUserAuthorizationInActive(new UserAuthorization { UserId = "u" }, "admin"));
+        Assert.Equal([false, null], Flags());
+        Assert.True(await repo.UpdateUserAuthorizationInActiveByUserId("u", "admin", true));
+        Assert.Equal([true, true], Flags());
+    }
+
+    [Fact]
+    public async Task UserLookupsIncludeTheCompany()
+    {
+        using var db = new TestDb();
+        db.Seed(JobRows.Company("A"), JobRows.User("u1"), JobRows.User("u2", active: false));
+        var repo = db.Get<IUserRepository>();
+
+        Assert.Equal("A Co", (await repo.GetUserByIdAsync("u1")).CompanyCodeNavigation.CompanyName);
+        Assert.Equal("A Co", (await repo.GetSystemUserByIdAsync("u2")).CompanyCodeNavigation.CompanyName);
+        Assert.Equal(["u2"], (await repo.GetUserByIdsAsync(["u2", "x"])).Select(u => u.UserId));
+        Assert.Equal(2, (await repo.GetAllUserByCompany("A")).Count);
+        Assert.Null(await repo.GetUserByIdAsync("x"));
+    }
+
+    [Fact]
+    public async Task UserUpdates()
+    {
+        using var db = new TestDb();
+        db.Seed(JobRows.Company("A"), JobRows.User("u"));
+        var repo = db.Get<IUserRepository>();
+
+        Assert.True(await repo.UpdateUserInActive(new User { UserId = "u" }, "admin"));
+        Assert.True(await repo.UpdateUserInfo(new User { UserId = "u", DisplayName = "Nok" }, "admin"));
+        Assert.True(await repo.UpdateUserLanguage(new User { UserId = "u", LanguageId = 2 }, "admin"));
+        await repo.UpdateLastLoginAsync("u", new DateTime(2024, 5, 1));
+        Assert.False(await repo.UpdateUserInfo(new User { UserId = "x" }, "admin"));
+
+        var u = db.Context.Users.AsNoTracking().Single();
+        Assert.Equal((false, "Nok", 2L, new DateTime(2024, 5, 1), "admin"), (u.IsActive, u.DisplayName, u.LanguageId, u.DateLastLogin, u.ModifiedBy));
+        Assert.True(await repo.UpdateUserInActiveByCompanyCode("A", "admin", true));
+        Assert.True((await repo.GetAllUserByCompany("A")).Single().IsActive);
+    }
+}
