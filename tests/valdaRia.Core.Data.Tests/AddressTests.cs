@@ -43,7 +43,7 @@ public class AddressTests
     [InlineData("10", 1, 1, 2)]
     [InlineData("Palace", 0, 1, 0)]
     [InlineData("502", 0, 0, 1)]
-    public async Task AddressV2KeywordFilters(string keyword, int districts, int subDistricts, int zipCodes)
+    public async Task AddressV2KeywordFilters(string? keyword, int districts, int subDistricts, int zipCodes)
     {
         using var db = Seeded();
         var repo = db.Get<IAddressV2Repository>();

@@ -29,7 +29,7 @@ public class JobTaskDetailSelectionTests
     [InlineData(null, false, null, 1, "E1")]
     [InlineData(null, true, 0, 2, "E1,E2")]
     [InlineData(null, false, 1006, 1, "E3")]
-    public async Task RegenerationSelection(string etax, bool again, int? status, int from, string expected)
+    public async Task RegenerationSelection(string? etax, bool again, int? status, int from, string expected)
     {
         using var db = new TestDb();
         JobTask Job(string no, string company, int status, int day, DateTime? regenerated = null) => new() { EtaxNo = no, CompanyCode = company, StatusId = status, DateCreated = new(2024, 1, day), DateRegenerated = regenerated };
@@ -150,7 +150,7 @@ public class JobTaskDetailSelectionTests
     [InlineData("D", false, "T02", false, false, "D3:E1")]
     [InlineData("D", false, null, true, false, "D1:E2")]
     [InlineData("D", false, null, false, true, "D2:E1,D3:E1")]
-    public async Task LatestDocumentsBySellerAndNumber(string no, bool exact, string type, bool tiv, bool unreferred, string expected)
+    public async Task LatestDocumentsBySellerAndNumber(string no, bool exact, string? type, bool tiv, bool unreferred, string expected)
     {
         var docs = new[] { Doc("D1"), Doc("D1", etax: "E2", day: 2), Doc("D2", type: "T03"), Doc("D3", type: "T02"), Doc("D4", 9100), Doc("D12", etax: "E2") };
         (docs[2].RefDocumentNo, docs[5].SellerTaxNo) = ("D1", "X");

@@ -65,7 +65,7 @@ public class MailAndPdfTemplateTests
     [InlineData("fr", "C1", "th2")]
     [InlineData("fr", "C2", "jp1")]
     [InlineData("fr", "C3", null)]
-    public async Task PdfContentLanguageFallback(string language, string company, string expected)
+    public async Task PdfContentLanguageFallback(string language, string company, string? expected)
     {
         using var db = new TestDb();
         db.Seed(new PdfTemplate { CompanyCode = "C1", PdfTemplateContents = [Pdf(5, "en", 1), Pdf(5, "th", 1), Pdf(5, "th", 2), Pdf(5, "th", 3, false), Pdf(6, "fr", 1)] },
