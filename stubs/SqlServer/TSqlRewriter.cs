@@ -12,7 +12,7 @@ namespace SqlServer
 
         /// <summary>All rewrites of a command text, in order.</summary>
         internal static string Rewrite(string sql, IReadOnlyDictionary<string, SqlRoutine> functions) =>
-            WithUpdate(Concatenation(UnicodePrefix(IsNull(OffsetFetch(ExpandFunctions(DropSchema(sql), functions))))));
+            WithUpdate(Concatenation(UnicodePrefix(IsNull(DatePart(OffsetFetch(ExpandFunctions(DropSchema(sql), functions)))))));
 
         // [dbo]. and dbo. prefixes are dropped: SQLite has one schema.
         internal static string DropSchema(string sql) => Replace(sql, @"(?<![\w.\]""@#$])(?:\[dbo\]|dbo)\s*\.\s*(?=[\[\w])", _ => "");
@@ -24,6 +24,11 @@ namespace SqlServer
 
         // ISNULL(a, b) → IFNULL(a, b): ISNULL is an operator keyword in SQLite.
         internal static string IsNull(string sql) => Replace(sql, @"(?<![\w@#$.""\]])ISNULL(?=\s*\()", _ => "IFNULL");
+
+        // DATEADD(day, ...) / CONVERT(date, ...) → DATEADD('day', ...) / CONVERT('date', ...): the keyword becomes the
+        // text argument of the function the stand-in registers.
+        internal static string DatePart(string sql) => Replace(sql, @"(?<![\w@#$.""\]])(?:DATEADD|CONVERT)\s*\(\s*(\w+)(?=\s*,)",
+            m => m.Value[..(m.Groups[1].Index - m.Index)] + "'" + m.Groups[1].Value + "'");
 
         // N'text' → 'text': SQLite strings are Unicode already.
         internal static string UnicodePrefix(string sql) => Replace(sql, @"(?<![\w@#$""\]])N(?=')", _ => "");
