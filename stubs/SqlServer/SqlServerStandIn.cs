@@ -110,7 +110,11 @@ namespace SqlServer
             Sqlite.CreateFunction("day", (string date) => date == null ? (int?)null : ParseDate(date).Day);
             Sqlite.CreateFunction("datefromparts", (int? year, int? month, int? day) =>
                 year == null || month == null || day == null ? null : new DateTime(year.Value, month.Value, day.Value).ToString(DateFormat, CultureInfo.InvariantCulture));
-            Sqlite.CreateFunction("dateadd", (string part, long? number, string date) => number == null || date == null ? null : DateAdd(part, (int)number, ParseDate(date)).ToString(DateFormat, CultureInfo.InvariantCulture));
+            // DATEADD(part, n, date) and CONVERT(date|datetime|datetime2, value), the keyword passed as text (TSqlRewriter.DatePart).
+            Sqlite.CreateFunction("dateadd", (string part, long? number, string date) => date == null || number == null ? null
+                : Text(DateAdd(part, number.Value, ParseDate(date))));
+            Sqlite.CreateFunction("convert", (string type, object value) => value is not string text || !type.StartsWith("date", StringComparison.OrdinalIgnoreCase) ? value
+                : Text(type.Equals("date", StringComparison.OrdinalIgnoreCase) ? ParseDate(text).Date : ParseDate(text)));
             // What EF Core's SQLite provider registers itself only when its connection is a SqliteConnection.
             Sqlite.CreateFunction("regexp", (string pattern, string input) => pattern == null || input == null ? (bool?)null : Regex.IsMatch(input, pattern), true);
             Sqlite.CreateFunction("ef_mod", (object dividend, object divisor) => dividend is null or DBNull || divisor is null or DBNull ? null
@@ -130,16 +134,19 @@ namespace SqlServer
         }
 
         private static DateTime ParseDate(string text) => DateTime.Parse(text, CultureInfo.InvariantCulture);
+        private static string Text(DateTime date) => date.ToString(DateFormat, CultureInfo.InvariantCulture);
 
-        private static DateTime DateAdd(string part, int number, DateTime date) => part.ToLowerInvariant() switch
+        private static DateTime DateAdd(string part, long n, DateTime date) => part.ToLowerInvariant() switch
         {
-            "year" or "yy" or "yyyy" => date.AddYears(number),
-            "month" or "mm" or "m" => date.AddMonths(number),
-            "day" or "dd" or "d" => date.AddDays(number),
-            "hour" or "hh" => date.AddHours(number),
-            "minute" or "mi" or "n" => date.AddMinutes(number),
-            "second" or "ss" or "s" => date.AddSeconds(number),
-            _ => throw new InvalidOperationException($"DATEADD: the stand-in has no date part '{part}'."),
+            "year" or "yy" or "yyyy" => date.AddYears((int)n),
+            "quarter" or "qq" or "q" => date.AddMonths(3 * (int)n),
+            "month" or "mm" or "m" => date.AddMonths((int)n),
+            "week" or "wk" or "ww" => date.AddDays(7 * n),
+            "hour" or "hh" => date.AddHours(n),
+            "minute" or "mi" or "n" => date.AddMinutes(n),
+            "second" or "ss" or "s" => date.AddSeconds(n),
+            "millisecond" or "ms" => date.AddMilliseconds(n),
+            _ => date.AddDays(n), // day, dd, d, dayofyear, dy, y, weekday, dw, w
         };
 
         private static decimal ParseDecimal(string text) => decimal.Parse(text, NumberStyles.Number, CultureInfo.InvariantCulture);
