@@ -814,8 +814,7 @@ RETURN
 )
 GO
 
--- The e-mails sent from @dateLimit to @dateEnd. StatusGroup: 3 cancel (the "other" status 9999, or a
--- cancelled document), 1 success (2002), 0 queuing (below 2002), 2 error (the rest, e.g. 2003 blacklist).
+-- The e-mails sent from @dateLimit to @dateEnd, with their DeliveryStatusGroup.
 CREATE FUNCTION dbo.EmailReportSummary(@companyCode nvarchar(50), @keyword nvarchar(200), @dateLimit datetime2, @dateEnd datetime2)
 RETURNS TABLE
 AS
@@ -823,8 +822,7 @@ RETURN
 (
     SELECT t.*
     FROM (SELECT e.DocumentNo, e.EtaxNo, d.CompanyCode, d.ProductCode, d.DocumentType, e.EmailAddress, e.StatusId,
-                 CASE WHEN e.StatusId = 9999 OR (d.StatusId >= 9100 AND d.StatusId <> 9999) THEN 3
-                      WHEN e.StatusId = 2002 THEN 1 WHEN e.StatusId < 2002 THEN 0 ELSE 2 END AS StatusGroup,
+                 dbo.DeliveryStatusGroup(e.StatusId, d.StatusId) AS StatusGroup,
                  e.Message, e.DateSent AS DateStart,
                  CONCAT(e.DocumentNo, ' ', e.EtaxNo, ' ', e.EmailAddress) AS Keyword
           FROM dbo.EmailDeliveryReports e
@@ -844,8 +842,7 @@ RETURN
 (
     SELECT t.*
     FROM (SELECT s.DocumentNo, s.EtaxNo, s.CompanyCode, s.ProductCode, d.DocumentType, s.SmstelNo, s.StatusId,
-                 CASE WHEN s.StatusId = 9999 OR (d.StatusId >= 9100 AND d.StatusId <> 9999) THEN 3
-                      WHEN s.StatusId = 2002 THEN 1 WHEN s.StatusId < 2002 THEN 0 ELSE 2 END AS StatusGroup,
+                 dbo.DeliveryStatusGroup(s.StatusId, d.StatusId) AS StatusGroup,
                  s.DateSent AS DateStart,
                  CONCAT(s.DocumentNo, ' ', s.EtaxNo, ' ', s.SmstelNo) AS Keyword
           FROM dbo.SmsdeliveryReports s
