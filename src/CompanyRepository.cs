@@ -92,7 +92,10 @@ public class CompanyRepository : Repository<Company>, ICompanyRepository
         if (company == null)
         {
             var product = await this.productRepository.GetProductBySubDomain(subDomain);
-            company = await this.GetByCompanyCode(product.CompanyCode);
+            if (product != null)
+            {
+                company = await this.GetByCompanyCode(product.CompanyCode);
+            }
         }
         return company;
     }

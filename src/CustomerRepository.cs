@@ -52,12 +52,12 @@ namespace valdaRia.Core.Data.Repository
                 dynamicParameters.Add("@SortOrder", query.SortModel[0].Sort);
             }
 
-            var valueFilterObjectData = query.FilterModel.Items.Where(it => it.Field == "taxIdSchemeId");
+            var valueFilterObjectData = query.FilterModel.Items.Where(it => it.Field == "taxIdSchemeId" && it.Value is JArray values && values.Count > 0);
             if (valueFilterObjectData.Any())
             {
                 // Joins the values of the first "taxIdSchemeId" filter item into one
                 // comma-separated string, e.g. ["1","2"] becomes "1,2". Any further items on that
-                // field are ignored, and the value is cast to JArray, so a non-array value throws.
+                // field are ignored, and items whose value is not a non-empty array are skipped.
                 string value = string.Join(",", valueFilterObjectData.Select(it => ((JArray)it.Value)).FirstOrDefault().ToList());
                 dynamicParameters.Add("@Filter", value);
             }

@@ -136,10 +136,10 @@ public class EmailDeliveryReportRepository : Repository<EmailDeliveryReport>, IE
 
     public async Task<List<EmailDeliveryReportError>> GetEmailDeliveryReportErrorAsync(DateTime start, DateTime end)
     {
-        // Joins by EtaxNo alone, so a report yields one row for each matching detail and completed
-        // job pair.
+        // Joins a report to its document by EtaxNo and DocumentNo, and to its completed job by
+        // EtaxNo.
         return await Db.EmailDeliveryReports.Where(c => c.StatusId == (int)DeliveryStatus.Sending)
-            .Join(Db.JobTaskDetails, edr => edr.EtaxNo, jtd => jtd.EtaxNo, (edr, jtd) => new EmailDeliveryReportError
+            .Join(Db.JobTaskDetails, edr => new { edr.EtaxNo, edr.DocumentNo }, jtd => new { jtd.EtaxNo, jtd.DocumentNo }, (edr, jtd) => new EmailDeliveryReportError
             {
                 EmailDeliveryReport = edr,
                 JobTaskDetail = jtd,

@@ -43,8 +43,8 @@ namespace valdaRia.Core.Data.Repository
             // is used.
             var startFilter = query.FilterModel.Items.Where(it => it.Field == "dateStart" && it.Operator == "onOrAfter").FirstOrDefault();
             var endFilter = query.FilterModel.Items.Where(it => it.Field == "dateStart" && it.Operator == "onOrBefore").FirstOrDefault();
-            string? dateStart = startFilter?.Value.ToString();
-            string? dateEnd = endFilter?.Value.ToString();
+            string? dateStart = startFilter?.Value?.ToString();
+            string? dateEnd = endFilter?.Value?.ToString();
 
             // The range is passed only when both bounds are present; a single bound on its own
             // adds no date filter.

@@ -428,8 +428,8 @@ namespace valdaRia.Core.Data.Repository
                 { "statusId", "@StatusFilter" }
             });
 
-            var actualCreatedStartFilter = query.FilterModel.Items.FirstOrDefault(it => it.Field == "dateCreated" && it.Operator == "onOrAfter")?.Value.ToString();
-            var actualCreatedEndFilter = query.FilterModel.Items.FirstOrDefault(it => it.Field == "dateCreated" && it.Operator == "onOrBefore")?.Value.ToString();
+            var actualCreatedStartFilter = query.FilterModel.Items.FirstOrDefault(it => it.Field == "dateCreated" && it.Operator == "onOrAfter")?.Value?.ToString();
+            var actualCreatedEndFilter = query.FilterModel.Items.FirstOrDefault(it => it.Field == "dateCreated" && it.Operator == "onOrBefore")?.Value?.ToString();
 
             if (!string.IsNullOrEmpty(actualCreatedStartFilter) && !string.IsNullOrEmpty(actualCreatedEndFilter))
             {
@@ -437,8 +437,8 @@ namespace valdaRia.Core.Data.Repository
                 parameters.Add("@DateCreatedEnd", actualCreatedEndFilter);
             }
 
-            var actualDocStartFilter = query.FilterModel.Items.FirstOrDefault(it => it.Field == "dateDocument" && it.Operator == "onOrAfter")?.Value.ToString();
-            var actualDocEndFilter = query.FilterModel.Items.FirstOrDefault(it => it.Field == "dateDocument" && it.Operator == "onOrBefore")?.Value.ToString();
+            var actualDocStartFilter = query.FilterModel.Items.FirstOrDefault(it => it.Field == "dateDocument" && it.Operator == "onOrAfter")?.Value?.ToString();
+            var actualDocEndFilter = query.FilterModel.Items.FirstOrDefault(it => it.Field == "dateDocument" && it.Operator == "onOrBefore")?.Value?.ToString();
             if (!string.IsNullOrEmpty(actualDocStartFilter) && !string.IsNullOrEmpty(actualDocEndFilter))
             {
                 parameters.Add("@DateDocumentStart", actualDocStartFilter);

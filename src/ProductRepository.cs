@@ -144,9 +144,11 @@ namespace valdaRia.Core.Data.Repository
                 return false;
             }
 
-            // Tracked lookup by product code alone, so the changes below are saved by the single
+            // Tracked lookup by the product's key, so the changes below are saved by the single
             // save at the end.
-            var product = await DbSet.FirstOrDefaultAsync(w => w.ProductCode == productData.ProductCode);
+            var product = await DbSet.FirstOrDefaultAsync(w => w.CompanyCode == productData.CompanyCode
+                                                            && w.ProductCode == productData.ProductCode
+                                                            && w.TemplateNo == productData.TemplateNo);
 
             var today = ZonedDateTimeHelper.Now;
 
@@ -195,11 +197,13 @@ namespace valdaRia.Core.Data.Repository
                 product.IsSigning = productData.IsSigning;
 
                 // Every token in the request is written to the same row, the first one matching
-                // the template number, so only the last token's value remains. This throws if the
+                // the product's key, so only the last token's value remains. This throws if the
                 // token list is null or no row matches.
                 foreach (var token in productData.TemplateTokens)
                 {
-                    var templateToken = await Db.TemplateTokens.FirstOrDefaultAsync(w => w.TemplateNo == productData.TemplateNo);
+                    var templateToken = await Db.TemplateTokens.FirstOrDefaultAsync(w => w.CompanyCode == productData.CompanyCode
+                                                                                      && w.ProductCode == productData.ProductCode
+                                                                                      && w.TemplateNo == productData.TemplateNo);
 
                     templateToken.Token = token.Token;
                     templateToken.DateModified = today;

@@ -53,10 +53,10 @@ public class SmsDeliveryReportV2Repository : Repository<SmsdeliveryReport>,
         // Both bounds filter the "dateStart" field, told apart only by operator.
         var dateStart =
             query.FilterModel.Items.Where(it => it.Field == "dateStart" && it.Operator == "onOrAfter")
-                .FirstOrDefault()?.Value.ToString();
+                .FirstOrDefault()?.Value?.ToString();
         var dateEnd =
             query.FilterModel.Items.Where(it => it.Field == "dateStart" && it.Operator == "onOrBefore")
-                .FirstOrDefault()?.Value.ToString();
+                .FirstOrDefault()?.Value?.ToString();
 
         // The date range is sent only when both bounds are given; a single bound is dropped rather
         // than sent half-open.

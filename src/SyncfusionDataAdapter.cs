@@ -73,8 +73,9 @@ public class SyncfusionDataAdapter<T> where T : class
         {
             return PropertyNames[0];
         }
-        // Sort names that match no property of T are dropped.
-        return string.Join(",", adapterRequest.Sorted
+        // Sort names that match no property of T are dropped; with none left, the first property
+        // is used as with no sort.
+        var orderBy = string.Join(",", adapterRequest.Sorted
             .Select(s => new SyncfusionDataAdapterSort
             {
                 Name = PropertyName(s.Name),
@@ -82,6 +83,7 @@ public class SyncfusionDataAdapter<T> where T : class
             })
             .Where(w => w.Name != null)
             .Select(s => s.ToString(PropertyName(s.Name)) ?? ""));
+        return orderBy == string.Empty ? PropertyNames[0] : orderBy;
     }
 
     protected string CreateWhereStatement(SyncfusionDataAdapterRequest adapterRequest)
@@ -103,14 +105,34 @@ public class SyncfusionDataAdapter<T> where T : class
                     List<string> statements2 = new();
                     foreach (var item in predicate.Predicates!)
                     {
-                        statements2.Add($"({CreateWhereStatement(item)})");
+                        // A group with no known field adds no condition.
+                        var statement = CreateWhereStatement(item);
+                        if (statement != string.Empty)
+                        {
+                            statements2.Add($"({statement})");
+                        }
                     }
 
-                    statements.Add($"({string.Join($" {SqlCondition(predicate.Condition)} ", statements2)})");
+                    if (statements2.Count > 0)
+                    {
+                        statements.Add($"({string.Join($" {SqlCondition(predicate.Condition)} ", statements2)})");
+                    }
+                }
+                else
+                {
+                    // A plain predicate adds its own condition.
+                    var statement = CreateWhereStatement(predicate);
+                    if (statement != string.Empty)
+                    {
+                        statements.Add(statement);
+                    }
                 }
             }
 
-            whereStatement.Append($" AND ({string.Join(" AND ", statements)})");
+            if (statements.Count > 0)
+            {
+                whereStatement.Append($" AND ({string.Join(" AND ", statements)})");
+            }
         }
 
         // Search terms are joined by OR, so a row passes when any listed field matches any search
@@ -140,12 +162,18 @@ public class SyncfusionDataAdapter<T> where T : class
                     pass = true;
                 }
             }
-            whereStatement.Append($" AND ({search})");
+            if (pass)
+            {
+                whereStatement.Append($" AND ({search})");
+            }
         }
         
         // Removes the eight characters of "1=1 AND ", so the result starts with the first filter
-        // group.
-        whereStatement.Remove(0, 8);
+        // group; with no filter added, "1=1" stays.
+        if (whereStatement.Length > 3)
+        {
+            whereStatement.Remove(0, 8);
+        }
         return whereStatement.ToString();
     }
 

@@ -52,7 +52,8 @@ namespace valdaRia.Core.Data.Repository
             }
 
             var query = Db.TraderRegistrations
-                .AsNoTracking();
+                .AsNoTracking()
+                .Where(w => w.Timestamp >= request.StartDate && w.Timestamp <= request.EndDate);
 
             // The keyword may match either the tax ID or the company name as a substring.
             if (!string.IsNullOrEmpty(request.Keyword))

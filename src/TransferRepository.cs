@@ -35,8 +35,8 @@ namespace valdaRia.Core.Data.Repository
 
         public Task<ListWithIndexOf<TransferDeliveryReport>> GetTransferReports(string companyCode, PagingViewModel paging)
         {
-            // Ignores companyCode and returns generated rows with a fixed total of 100.
-            return Task.FromResult(new ListWithIndexOf<TransferDeliveryReport>(MockTransferDelivery(paging, 100), 100, paging));
+            // The company's page as the adapter overload reads it, with the total row count.
+            return GetTransferReports(companyCode, new valdaRia.Domain.Core.ViewModels.SyncfusionDataAdapterRequest { Skip = paging.Skip, Take = paging.Take, RequiresCounts = true });
         }
 
         public async Task<ListWithIndexOf<TransferDeliveryReport>> GetTransferReports(string companyCode, valdaRia.Domain.Core.ViewModels.SyncfusionDataAdapterRequest adapterRequest)

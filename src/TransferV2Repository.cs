@@ -148,8 +148,8 @@ namespace valdaRia.Core.Data.Repository
 
             // Despite its name, this variable holds the issueDate lower bound; the next one holds
             // the upper bound.
-            string? dateProcessed = query.FilterModel.Items.Where(it => it.Field == "issueDate" && it.Operator == "onOrAfter").FirstOrDefault()?.Value.ToString();
-            string? issueDate = query.FilterModel.Items.Where(it => it.Field == "issueDate" && it.Operator == "onOrBefore").FirstOrDefault()?.Value.ToString();
+            string? dateProcessed = query.FilterModel.Items.Where(it => it.Field == "issueDate" && it.Operator == "onOrAfter").FirstOrDefault()?.Value?.ToString();
+            string? issueDate = query.FilterModel.Items.Where(it => it.Field == "issueDate" && it.Operator == "onOrBefore").FirstOrDefault()?.Value?.ToString();
             // The date range is sent only when both ends are present; a single bound is dropped.
             if (!string.IsNullOrEmpty(dateProcessed) && !string.IsNullOrEmpty(issueDate))
             {

@@ -33,9 +33,6 @@ namespace valdaRia.Core.Data.Repository
             // All rows in userAuthData must share the first row's UserId. An empty list throws
             // here.
             List<UserAuthorization> userAuthorization = await DbSet.Where(w => w.UserId == userAuthData[0].UserId).ToListAsync();
-            // This is a single instance, so if several products are switched to codes with no
-            // existing row, only the last one is added.
-            UserAuthorization userAuthAddData = new UserAuthorization();
             var today = ZonedDateTimeHelper.Now;
             if (userAuthorization != null)
             {
@@ -65,12 +62,15 @@ namespace valdaRia.Core.Data.Repository
                                 up.IsActive = false;
                                 up.DateModified = today;
                                 up.ModifiedBy = user;
+                                // Each product switched to a code with no existing row gets a row of its own.
+                                UserAuthorization userAuthAddData = new UserAuthorization();
                                 userAuthAddData.UserId = ua.UserId;
                                 userAuthAddData.ProductCode = ua.ProductCode;
                                 userAuthAddData.SectionName = ua.SectionName;
                                 userAuthAddData.DateCreated = today;
                                 userAuthAddData.CreatedBy = user;
                                 userAuthAddData.IsActive = true;
+                                Db.Add(userAuthAddData);
                             }
                         }
 
@@ -85,13 +85,6 @@ namespace valdaRia.Core.Data.Repository
                     }
                 }
                 Db.UpdateRange(userAuthorization);
-
-                // UserId is set only in the branch that creates a new row, so it marks whether
-                // anything needs adding.
-                if (userAuthAddData.UserId != null)
-                {
-                    Db.Add(userAuthAddData);
-                }
             }
             return await Db.SaveChangesAsync() > 0;
         }

@@ -94,6 +94,7 @@ public class CompanyJobTests
 
         Assert.Equal("A", (await repo.GetBySubDomain("alpha")).CompanyCode);
         Assert.Equal("B", (await repo.GetBySubDomain("shop")).CompanyCode);
+        Assert.Null(await repo.GetBySubDomain("none"));
     }
 
     [Theory]

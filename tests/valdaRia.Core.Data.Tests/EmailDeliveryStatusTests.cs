@@ -48,7 +48,7 @@ public class EmailDeliveryStatusTests
         var repo = db.Get<IEmailDeliveryReportRepository>();
 
         var rows = await repo.GetEmailDeliveryReportErrorAsync(new(2024, 1, 1), new(2024, 2, 1));
-        Assert.Equal(["a:D1:E1", "a:D2:E1"], rows.Select(r => $"{r.EmailDeliveryReport.EmailAddress}:{r.JobTaskDetail.DocumentNo}:{r.JobTask.EtaxNo}").Order());
+        Assert.Equal(["a:D1:E1"], rows.Select(r => $"{r.EmailDeliveryReport.EmailAddress}:{r.JobTaskDetail.DocumentNo}:{r.JobTask.EtaxNo}").Order());
         Assert.Empty(await repo.GetEmailDeliveryReportErrorAsync(new(2024, 1, 10), new(2024, 2, 1)));
     }
 

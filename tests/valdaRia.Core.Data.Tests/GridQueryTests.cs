@@ -82,6 +82,22 @@ namespace valdaRia.Core.Data.Tests
             Assert.Equal(codes, string.Join(",", page.Result.Select(r => r.Code)));
         }
 
+        [Theory]
+        [InlineData("{sorted:[{name:'Name',direction:'descending'}]}", "C1,C2,C3,C4")]
+        [InlineData("{sorted:[],where:[],search:[]}", "C1,C2,C3,C4")]
+        [InlineData("{search:[{fields:['Name'],key:'x'}],where:[{isComplex:true,predicates:[{field:'Name',operator:'equal',value:'x'}]}]}", "C1,C2,C3,C4")]
+        [InlineData("{where:[{field:'CompanyName',operator:'equal',value:'Delta'}]}", "C4")]
+        public async Task CompanyGetAll_LeavesOutWhatIsEmptyOrNamesNoColumn(string json, string codes)
+        {
+            using var db = Companies();
+            var request = JsonConvert.DeserializeObject<SyncfusionDataAdapterRequest>(json);
+            request.Take = 10;
+
+            var page = await db.Get<ICompanyRepository>().GetAll(request);
+
+            Assert.Equal(codes, string.Join(",", page.Result.Select(r => r.Code)));
+        }
+
         [Fact]
         public async Task CompanyGetAll_WithoutFilterOrSortListsActiveCompaniesByCode()
         {

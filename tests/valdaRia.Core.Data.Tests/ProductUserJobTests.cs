@@ -24,18 +24,22 @@ public class ProductUserJobTests
     }
 
     [Fact]
-    public async Task UpdateProductCopiesTheFormAndToken()
+    public async Task UpdateProductCopiesTheFormAndTokenOfItsKey()
     {
         using var db = new TestDb();
-        db.Seed(JobRows.Product("A", "P"), JobRows.Token("old", "A"));
+        var a2 = JobRows.Token("a2", "A");
+        a2.TemplateNo = "0002";
+        db.Seed(JobRows.Product("A", "P"), JobRows.Product("A", "P", "0002"), JobRows.Product("B", "P"), JobRows.Token("a1", "A"), a2, JobRows.Token("b1", "B"));
         var repo = db.Get<IProductRepository>();
-        var form = new ProductViewModel { CompanyCode = "A", ProductCode = "P", TemplateNo = "0001", ProductName = "Invoice", IsPdf = true, TemplateTokens = [new TemplateTokenItem { Token = "new" }] };
+        var form = new ProductViewModel { CompanyCode = "B", ProductCode = "P", TemplateNo = "0001", ProductName = "Invoice", IsPdf = true, TemplateTokens = [new TemplateTokenItem { Token = "new" }] };
 
         Assert.True(await repo.UpdateProduct(form, "editor"));
+        (form.CompanyCode, form.TemplateNo, form.TemplateTokens) = ("A", "0002", [new TemplateTokenItem { Token = "new2" }]);
+        Assert.True(await repo.UpdateProduct(form, "editor2"));
         Assert.False(await repo.UpdateProduct(null, "editor"));
-        var p = db.Context.Products.AsNoTracking().Single();
-        Assert.Equal(("Invoice", 3, "editor"), (p.ProductName, p.WorkingFlag, p.ModifiedBy));
-        Assert.Equal("new", db.Context.TemplateTokens.AsNoTracking().Single().Token);
+        Assert.Equal(["A0001 0 ", "A0002 3 editor2", "B0001 3 editor"], db.Context.Products.AsNoTracking().OrderBy(p => p.CompanyCode).ThenBy(p => p.TemplateNo)
+            .AsEnumerable().Select(p => $"{p.CompanyCode}{p.TemplateNo} {p.WorkingFlag} {p.ModifiedBy}"));
+        Assert.Equal(["a1", "new2", "new"], db.Context.TemplateTokens.AsNoTracking().OrderBy(t => t.CompanyCode).ThenBy(t => t.TemplateNo).Select(t => t.Token));
     }
 
     [Fact]
@@ -123,7 +127,7 @@ public class ProductUserJobTests
     public async Task UpdateProductUserAuthorizationMovesOrRenames()
     {
         using var db = new TestDb();
-        db.Seed(JobRows.Auth("u", "P1"), JobRows.Auth("u", "P2", active: false), JobRows.Auth("v", "P1"));
+        db.Seed(JobRows.Auth("u", "P1"), JobRows.Auth("u", "P2", active: false), JobRows.Auth("v", "P1"), JobRows.Auth("w", "A1"), JobRows.Auth("w", "A2"));
         var repo = db.Get<IUserAuthorizationRepository>();
 
         Task<bool> Move(string user, string from, string to, string section) =>
@@ -132,8 +136,10 @@ public class ProductUserJobTests
         Assert.True(await Move("u", "P1", "P2", "S"));
         Assert.True(await Move("v", "P1", "P3", "S"));
         Assert.True(await Move("u", "P2", "P2", "T"));
+        Assert.True(await repo.UpdateProductUserAuthorization([new ProductUserAuth { UserId = "w", PreviusProductCode = "A1", ProductCode = "B1" },
+            new ProductUserAuth { UserId = "w", PreviusProductCode = "A2", ProductCode = "B2" }], "admin"));
 
-        Assert.Equal(["u P1 False ", "u P2 True T", "v P1 False ", "v P3 True S"], db.Context.UserAuthorizations.AsNoTracking()
+        Assert.Equal(["u P1 False ", "u P2 True T", "v P1 False ", "v P3 True S", "w A1 False ", "w A2 False ", "w B1 True ", "w B2 True "], db.Context.UserAuthorizations.AsNoTracking()
             .OrderBy(a => a.UserId).ThenBy(a => a.ProductCode).AsEnumerable().Select(a => $"{a.UserId} {a.ProductCode} {a.IsActive} {a.SectionName}"));
     }
 

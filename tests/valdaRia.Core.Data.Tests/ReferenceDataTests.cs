@@ -105,6 +105,7 @@ public class ReferenceDataTests
         Assert.Equal("P4", Assert.Single(await traders.GetTradersXlsx("C1", request)).ProfileCode);
         Assert.Equal(new DateTime(2024, 1, 1), request.StartDate);
         Assert.Equal(4, (await traders.GetTradersXlsx("C1", new ReportQueryXlsx())).Count);
+        Assert.Equal("P1", Assert.Single(await traders.GetTradersXlsx("C1", new ReportQueryXlsx { StartDate = new(2024, 1, 3), EndDate = new(2024, 1, 4) })).ProfileCode);
         Assert.Null(await traders.GetTradersXlsx("C9", new ReportQueryXlsx()));
         Assert.Equal("P1", (await profiles.FindByCompanyCodeAsync("111")).ProfileCode);
         Assert.Equal("111", (await profiles.FindByProfileCodeAsync("P1")).CompanyTaxId);
@@ -134,7 +135,7 @@ public class ReferenceDataTests
     }
 
     [Fact]
-    public async Task WebHooksTransfersAndHistories()
+    public async Task WebHooksAndHistories()
     {
         using var db = new TestDb();
         db.Seed(new TransactionCalculateHistories { CompanyCode = "C1", DateStart = new(2024, 1, 1, 8, 0, 0), DateEnd = new(2024, 1, 31, 23, 0, 0) },
@@ -147,8 +148,6 @@ public class ReferenceDataTests
         await hooks.UpdateAsync(init);
         Assert.Empty(await hooks.GetByEtaxNoAsync("E1"));
 
-        var page = await db.Get<ITransferRepository>().GetTransferReports("C1", new PagingViewModel(20, 90));
-        Assert.Equal("100:Doc091-Doc100", $"{page.Count}:{page.Result.First().DocumentNo}-{page.Result.Last().DocumentNo}");
         var rows = await db.Get<ITransactionCalculateHistoryRepository>().GetTransactionHistoriesAsync(new(2024, 1, 1, 12, 0, 0), new(2024, 1, 31));
         Assert.Equal("C1", Assert.Single(rows).CompanyCode);
     }

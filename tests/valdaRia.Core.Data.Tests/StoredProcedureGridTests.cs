@@ -269,6 +269,22 @@ namespace valdaRia.Core.Data.Tests
 
             Assert.Equal(("333,222,111", 3), (Nos(all.Result, c => c.TaxId), all.RowCount));
             Assert.Equal("Gamma", Assert.Single(some.Result).CustomerName);
+            Assert.Equal((3, 3), (
+                (await repo.GetCustomerSummary("C1", Grid(items: new MuiDataGridFilterItem { Field = "taxIdSchemeId", Operator = "isAnyOf" }))).RowCount,
+                (await repo.GetCustomerSummary("C1", Grid(items: new MuiDataGridFilterItem { Field = "taxIdSchemeId", Operator = "is", Value = "NIDN" }))).RowCount));
+        }
+
+        [Fact]
+        public async Task GridsReadADateFilterWithNoValueYetAsNoBound()
+        {
+            using var db = Db([.. Mails(), Sms("D1", 2002, 1), Doc("R1", d => d.RdstatusId = 4003)]);
+            var query = Grid(items: [.. new[] { "dateStart", "issueDate", "dateCreated", "dateDocument" }.Select(f => new MuiDataGridFilterItem { Field = f, Operator = "onOrAfter" })]);
+
+            Assert.Equal((4, 1, 1, 5), (
+                (await db.Get<IEmailDeliveryReportV2Repository>().GetEmailReportSummary("C1", query)).RowCount,
+                (await db.Get<ISmsDeliveryReportV2Repository>().GetSmsReportSummary("C1", query)).RowCount,
+                (await db.Get<ITransferV2Repository>().GetTransferReportsV2("C1", query)).RowCount,
+                (await db.Get<IJobTaskDetailRepository>().GetJobTaskDetailSummaryAsync("C1", query)).RowCount));
         }
     }
 }

@@ -243,10 +243,10 @@ namespace valdaRia.Core.Data.Tests
         public async Task TransferReportsListTheDocumentsWithAnRdStatus()
         {
             using var db = World();
-            var paging = new PagingViewModel(5, 98);
+            var paging = new PagingViewModel(1, 1);
 
             var page = await db.Get<ITransferRepository>().GetTransferReports("C1", Grid());
-            var mock = await db.Get<ITransferRepository>().GetTransferReports("C1", paging);
+            var paged = await db.Get<ITransferRepository>().GetTransferReports("C1", paging);
             var processed = await db.Get<ITransferV2Repository>().GetTransferReports("C1", Mui(
                 new MuiDataGridFilterItem { Field = "dateProcessed", Operator = "onOrAfter", Value = Mar1.AddDays(3) },
                 new MuiDataGridFilterItem { Field = "dateProcessed", Operator = "onOrBefore", Value = "2024-03-04" }));
@@ -254,7 +254,7 @@ namespace valdaRia.Core.Data.Tests
             Assert.Equal([("D1", 4002, "JO1"), ("D3", 4001, "JO2")], page.Result.Select(r => (r.DocumentNo, r.StatusId, r.JobOrderNo)).OrderBy(r => r.DocumentNo));
             var d1 = page.Result.First(r => r.DocumentNo == "D1");
             Assert.Equal((Mar1.AddDays(2), Mar1.AddDays(3), "Service Provider"), (d1.DateStarted, d1.DateProcessed, d1.Channel));
-            Assert.Equal((2, 100), (mock.Result.Count(), mock.Count));
+            Assert.Equal(("D3", 2), (Assert.Single(paged.Result).DocumentNo, paged.Count));
             Assert.Equal("D1", Assert.Single(processed.Result).DocumentNo);
         }
 
