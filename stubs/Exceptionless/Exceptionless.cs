@@ -2,7 +2,7 @@
 // members the library calls. Submit() writes the event as one line to standard error.
 namespace Exceptionless.Logging
 {
-    public enum LogLevel { Trace, Debug, Info, Warn, Error, Fatal }
+    public enum LogLevel { Error }
 }
 
 namespace Exceptionless
@@ -22,7 +22,7 @@ namespace Exceptionless
 
         public EventBuilder AddTags(params string[] tags) { this.tags.AddRange(tags); return this; }
 
-        public EventBuilder AddObject(object data, string name = null) { this.data.Add(name == null ? data : $"{name}={data}"); return this; }
+        public EventBuilder AddObject(object data) { this.data.Add(data); return this; }
 
         public void Submit()
         {

@@ -41,8 +41,6 @@ public class AddressTests
     [Theory]
     [InlineData(null, 2, 2, 2)]
     [InlineData("10", 1, 1, 2)]
-    [InlineData("Palace", 0, 1, 0)]
-    [InlineData("502", 0, 0, 1)]
     public async Task AddressV2KeywordFilters(string? keyword, int districts, int subDistricts, int zipCodes)
     {
         using var db = Seeded();

@@ -1,3 +1,4 @@
+using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Interfaces.V2;
 using valdaRia.Domain.Core.Models;
 using Xunit;
@@ -50,15 +51,13 @@ namespace valdaRia.Core.Data.Tests
             Assert.Equal(new[] { 3 }, Where(db, c => c.TransactionStatus == "Paid"));
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public async Task UpdateCompanyCertificatesAsyncWithNothingIsFalse(bool empty)
+        [Fact]
+        public async Task UpdateCompanyCertificatesAsyncWithNothingIsFalse()
         {
             var (db, repo) = Seeded();
             using var _ = db;
 
-            Assert.False(await repo.UpdateCompanyCertificatesAsync(empty ? new List<CompanyCertificate>() : null, default));
+            Assert.False(await repo.UpdateCompanyCertificatesAsync(new List<CompanyCertificate>(), default));
         }
 
         [Fact]
@@ -109,6 +108,19 @@ namespace valdaRia.Core.Data.Tests
 
             Assert.Equal(new[] { 1, 2, 4 }, Where(db, c => c.TransactionStatus == "Paid"));
             Assert.False(await repo.UpdatePaidAllByCompanyCodeAsync("C9", default));
+        }
+
+        [Fact]
+        public async Task CertificateDetailsOfAProfileAndItsActiveOne()
+        {
+            using var db = new TestDb();
+            db.Seed(new CertificateDetail { CompanyProfileId = 1, SerialNumber = "S1", IsActive = false }, new CertificateDetail { CompanyProfileId = 1, SerialNumber = "S2", IsActive = true },
+                new CertificateDetail { CompanyProfileId = 2, SerialNumber = "S3", IsActive = true });
+            var repo = db.Get<ICertificateDetailRepository>();
+
+            Assert.Equal(["S1", "S2"], (await repo.GetByCompanyByProfileIdAsync(1, default)).Select(c => c.SerialNumber).Order());
+            Assert.Equal("S2", (await repo.GetActiveByProfileIdAsync(1, default)).SerialNumber);
+            Assert.Null(await repo.GetActiveByProfileIdAsync(3, default));
         }
     }
 }

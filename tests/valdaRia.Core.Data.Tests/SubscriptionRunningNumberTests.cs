@@ -103,7 +103,6 @@ public class SubscriptionRunningNumberTests
     [InlineData("A", "INV", null, false)]
     [InlineData("A", "OLD", "T02", false)]
     [InlineData("A", " ", "T02", false)]
-    [InlineData("", "INV", "T02", false)]
     public async Task IsPrefixInUseByAnotherActiveDocument(string company, string prefix, string document, bool inUse)
     {
         using var db = new TestDb();

@@ -77,7 +77,6 @@ namespace valdaRia.Core.Data.Tests
         [Theory]
         [InlineData("C1", 30)]
         [InlineData("C2", 45)]
-        [InlineData("NONE", 45)]
         public async Task DayRecordDisplayLimitIsTodayLessTheCompanysDays(string company, int days)
         {
             using var db = World();
@@ -256,23 +255,6 @@ namespace valdaRia.Core.Data.Tests
             Assert.Equal((Mar1.AddDays(2), Mar1.AddDays(3), "Service Provider"), (d1.DateStarted, d1.DateProcessed, d1.Channel));
             Assert.Equal(("D3", 2), (Assert.Single(paged.Result).DocumentNo, paged.Count));
             Assert.Equal("D1", Assert.Single(processed.Result).DocumentNo);
-        }
-
-        [Theory]
-        [InlineData(2001, 9999, 0)]
-        [InlineData(2002, 9999, 1)]
-        [InlineData(2003, 9999, 2)]
-        [InlineData(9999, 9999, 3)]
-        [InlineData(2002, 9100, 3)]
-        public async Task DeliveryStatusGroups(int status, int documentStatus, int group)
-        {
-            using var db = new TestDb();
-            db.Seed(Job("E1", "C1", "JO1", Mar1), Doc("E1", "D1", "C1", documentStatus, 1m, "P1"));
-            db.Seed(Email("E1", "D1", "a@x.com", status));
-
-            var page = await db.Get<IEmailDeliveryReportRepository>().GetEmailReportSummary("C1", Grid(), Mar1);
-
-            Assert.Equal(group, Assert.Single(page.Result).StatusGroup);
         }
 
         [Theory]

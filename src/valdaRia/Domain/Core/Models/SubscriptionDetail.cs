@@ -7,6 +7,5 @@ namespace valdaRia.Domain.Core.Models
         public string CoinVolumeJson { get; set; }
         public DateTime DateCreated { get; set; }
         public DateTime? DateModified { get; set; }
-        public Subscription Subscription { get; set; }
     }
 }

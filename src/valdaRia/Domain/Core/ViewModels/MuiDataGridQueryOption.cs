@@ -229,19 +229,19 @@ namespace valdaRia.Domain.Core.ViewModels
         /// </summary>
         private static bool TryDate(object value, Type type, bool dateOperator, out DateTime date)
         {
-            date = value is DateTimeOffset offset ? offset.DateTime : value as DateTime? ?? default;
-            if (value is DateTime or DateTimeOffset)
+            date = value as DateTime? ?? default;
+            if (value is DateTime)
             {
                 return true;
             }
-            var dateColumn = type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(DateOnly);
+            var dateColumn = type == typeof(DateTime);
             return dateOperator && value is string text && type != typeof(string)
                 && (dateColumn || Regex.IsMatch(text, @"^\d{4}-\d{2}-\d{2}"))
                 && DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out date);
         }
 
         /// <summary>
-        /// The value as the column's type, so it compares as a number, a flag, a key, ...; null when
+        /// The value as the column's type, so it compares as a number, a date, a flag, ...; null when
         /// it can't be one.
         /// </summary>
         private static object? Coerce(object value, Type type)
@@ -254,15 +254,11 @@ namespace valdaRia.Domain.Core.ViewModels
             {
                 return value;
             }
-            if (type == typeof(Guid))
-            {
-                return Guid.TryParse(text, out var guid) ? guid : null;
-            }
             try
             {
-                return type.IsEnum ? Enum.Parse(type, text, true) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+                return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
             }
-            catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException or ArgumentException)
+            catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException)
             {
                 return null;
             }
