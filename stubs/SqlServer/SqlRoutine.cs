@@ -1,10 +1,11 @@
 // Stand-in for Microsoft SQL Server (see SqlServerStandIn): a function or procedure of dbo.sql, kept as text.
 // A function's Body is the expression or SELECT that replaces a call; a procedure's Body is what follows AS.
+// A scalar function's ReturnType is the SQLite type its value is cast to, so that the call keeps its RETURNS type.
 using System.Text.RegularExpressions;
 
 namespace SqlServer
 {
-    internal sealed record SqlRoutine(string Name, bool IsProcedure, List<SqlVariable> Parameters, string Body)
+    internal sealed record SqlRoutine(string Name, bool IsProcedure, List<SqlVariable> Parameters, string Body, string ReturnType = null)
     {
         private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 
@@ -39,11 +40,23 @@ namespace SqlServer
             var close = TSqlRewriter.MatchingParenthesis(masked, start);
             var rest = masked[(close + 1)..];
             var body = Regex.Match(rest, @"^\s*RETURNS\s+TABLE\s+(?:WITH\s+[\w\s,]+?\s+)?AS\s+RETURN\b(.*?)\s*;?\s*$", Options);
-            if (!body.Success) body = Regex.Match(rest, @"^\s*RETURNS\s+\w+(?:\s*\([^)]*\))?\s+(?:WITH\s+[\w\s,]+?\s+)?AS\s+BEGIN\s+RETURN\b(.*?)\s*;?\s*END\s*;?\s*$", Options);
+            if (!body.Success) body = Regex.Match(rest, @"^\s*RETURNS\s+(?<type>\w+)(?:\s*\([^)]*\))?\s+(?:WITH\s+[\w\s,]+?\s+)?AS\s+BEGIN\s+RETURN\b(.*?)\s*;?\s*END\s*;?\s*$", Options);
             if (!body.Success) throw new InvalidOperationException($"Function {name} is neither `RETURNS TABLE AS RETURN (...)` nor `RETURNS type AS BEGIN RETURN (...) END`.");
             var text = TSqlRewriter.StripParentheses(batch.Substring(close + 1 + body.Groups[1].Index, body.Groups[1].Length));
-            return new SqlRoutine(name, false, ParseParameters(batch[(start + 1)..close]), text);
+            var type = body.Groups["type"];
+            return new SqlRoutine(name, false, ParseParameters(batch[(start + 1)..close]), text, type.Success ? SqliteType(type.Value) : null);
         }
+
+        // The SQLite type that holds a value of a T-SQL type as EF Core's SQLite provider stores it: dates, GUIDs and
+        // text as TEXT.
+        private static string SqliteType(string type) => type.ToLowerInvariant() switch
+        {
+            "int" or "bigint" or "smallint" or "tinyint" or "bit" => "INTEGER",
+            "decimal" or "numeric" or "money" or "smallmoney" => "NUMERIC",
+            "float" or "real" => "REAL",
+            "binary" or "varbinary" or "image" => "BLOB",
+            _ => "TEXT",
+        };
 
         private static List<SqlVariable> ParseParameters(string text) =>
             string.IsNullOrWhiteSpace(TSqlRewriter.Mask(text)) ? new List<SqlVariable>()

@@ -104,6 +104,7 @@ namespace SqlServer
         {
             // T-SQL functions SQLite lacks (ISNULL is rewritten to IFNULL; SQLite has CONCAT).
             Sqlite.CreateFunction("getdate", () => DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture));
+            Sqlite.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant());
             Sqlite.CreateFunction("len", (string value) => value?.TrimEnd(' ').Length);
             Sqlite.CreateFunction("year", (string date) => date == null ? (int?)null : ParseDate(date).Year);
             Sqlite.CreateFunction("month", (string date) => date == null ? (int?)null : ParseDate(date).Month);

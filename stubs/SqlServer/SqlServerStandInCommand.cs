@@ -1,6 +1,6 @@
 // Stand-in for Microsoft SQL Server (see SqlServerStandIn): a command of the stand-in. It binds any DbParameter by
 // name, evaluates leading DECLARE / SET / `.param set` statements, runs kept procedures, applies the rewrites and
-// hands the rest to a SqliteCommand, whose reader gives one result set per SELECT.
+// hands the rest to a SqliteCommand, whose reader gives one result set per SELECT (read through SqlServerStandInDataReader).
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
@@ -37,7 +37,9 @@ namespace SqlServer
         public override object ExecuteScalar() => Build().ExecuteScalar();
 
         // CloseConnection would close the SQLite connection and lose the database: the stand-in stays open instead.
-        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => Build().ExecuteReader(behavior & ~CommandBehavior.CloseConnection);
+        // The reader types each column once, as SqlDataReader does (SqlServerStandInDataReader).
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) =>
+            new SqlServerStandInDataReader(Build().ExecuteReader(behavior & ~CommandBehavior.CloseConnection));
 
         protected override void Dispose(bool disposing)
         {

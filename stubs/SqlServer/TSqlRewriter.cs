@@ -37,7 +37,8 @@ namespace SqlServer
         internal static string Concatenation(string sql) => Replace(sql, @"(?<=')(\s*)\+(?!=)|\+(\s*)(?=')",
             m => m.Groups[1].Success ? m.Groups[1].Value + "||" : "||" + m.Groups[2].Value);
 
-        // A call F(args) of a kept function → (body of F with each @parameter replaced by (argument)).
+        // A call F(args) of a kept function → (body of F with each @parameter replaced by (argument)); a scalar
+        // function's → CAST((body ...) AS type of its RETURNS), so the value compares as that type.
         internal static string ExpandFunctions(string sql, IReadOnlyDictionary<string, SqlRoutine> functions)
         {
             for (var expansions = 0; functions.Count > 0; expansions++)
@@ -56,7 +57,8 @@ namespace SqlServer
                     var i = function.Parameters.FindIndex(p => p.Name.Equals(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase));
                     return i < 0 ? m.Value : "(" + (i < args.Count && args[i].Length > 0 ? args[i] : "NULL") + ")";
                 });
-                sql = sql[..call.Index] + "(" + body + ")" + sql[(close + 1)..];
+                body = function.ReturnType == null ? "(" + body + ")" : $"CAST(({body}) AS {function.ReturnType})";
+                sql = sql[..call.Index] + body + sql[(close + 1)..];
             }
             return sql;
         }
