@@ -33,6 +33,19 @@ public class CompanyJobTests
     }
 
     [Fact]
+    public async Task AddedCompaniesGetTheirOwnGuId()
+    {
+        using var db = new TestDb();
+        var r = db.Get<ICompanyRepository>();
+        await r.AddCompany(new CreateUpdateCompanyViewModel { CompanyCode = "A" }, "admin");
+        await r.AddCompany(new CreateUpdateCompanyViewModel { CompanyCode = "B" }, "admin");
+
+        var a = await r.GetGuidByCompanyCode("A");
+        Assert.NotEqual(Guid.Empty, a);
+        Assert.Equal("A", (await r.GetByGuid(a)).CompanyCode);
+    }
+
+    [Fact]
     public async Task UpdateCompanyAddsOneSystemUser()
     {
         using var db = new TestDb();

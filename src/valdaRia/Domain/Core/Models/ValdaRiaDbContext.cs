@@ -50,12 +50,13 @@ namespace valdaRia.Domain.Core.Models
 
         /// <summary>
         /// Columns follow the database, not the C# annotations: a text column or a reference is
-        /// optional unless it is part of a key.
+        /// optional unless it is part of a key, and a decimal column is the database's decimal(18,2).
         /// </summary>
         protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
         {
             configurationBuilder.Conventions.Remove(typeof(NonNullableReferencePropertyConvention));
             configurationBuilder.Conventions.Remove(typeof(NonNullableNavigationConvention));
+            configurationBuilder.Properties<decimal>().HaveColumnType("decimal(18,2)");
         }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
@@ -82,7 +83,12 @@ namespace valdaRia.Domain.Core.Models
             modelBuilder.Entity<Subscription>();
             modelBuilder.Entity<TransactionCalculateHistories>();
 
-            modelBuilder.Entity<Company>().HasKey(e => e.CompanyCode);
+            modelBuilder.Entity<Company>(entity =>
+            {
+                entity.HasKey(e => e.CompanyCode);
+                // The database gives each new company its GuId.
+                entity.Property(e => e.GuId).HasDefaultValueSql("NEWID()");
+            });
             modelBuilder.Entity<CompanyCertificate>().HasKey(e => e.CertificateId);
             modelBuilder.Entity<Document>().HasKey(e => e.DocumentCode);
             modelBuilder.Entity<LineLiffAddress>().HasKey(e => e.AddressId);
