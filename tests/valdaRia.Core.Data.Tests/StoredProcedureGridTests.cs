@@ -228,6 +228,18 @@ namespace valdaRia.Core.Data.Tests
             Assert.Equal(2, page.RowCount);
         }
 
+        [Fact]
+        public async Task ReportGridCountsTheCompletedDocumentsAsTheDateDocumentsViewDoes()
+        {
+            using var db = Db(Doc("D1"), Doc("D2"), Doc("D3", d => d.StatusId = 9100));
+            var reports = db.Get<IReportV2Repository>();
+
+            var page = await reports.GetReportDateDocuments("C1", Grid());
+            var view = await reports.GetProductDailyReportDateDocuments("C1", "P1", "01", D(1));
+
+            Assert.Equal((2, 2), (Assert.Single(page.Result).TotalDocument, view.TotalDocument));
+        }
+
         [Theory]
         [InlineData("createdBy=u2", "D2")]
         [InlineData("sellerTaxNo=S2,S3", "D3")]

@@ -259,6 +259,36 @@ namespace valdaRia.Core.Data.Tests
         }
 
         [Theory]
+        [InlineData("email", "D2")]
+        [InlineData("sms", "D3")]
+        [InlineData("vat", "JO1")]
+        [InlineData("tax", "D3")]
+        [InlineData("daily", "JO2")]
+        [InlineData("details", "D1,D5")]
+        [InlineData("transfer", "D3,D1")]
+        public async Task GridsCompareNumbersAsNumbersAndReadOneTypePerColumn(string grid, string expected)
+        {
+            using var db = World();
+            db.Seed(Doc("E1", "D5", "C1", 9999, 40m, "P1"));
+            SyncfusionDataAdapterRequest Where(string field, string op, string value) => new() { Take = 10, Where = [new() { IsComplex = true, Predicates = [new() { Field = field, Operator = op, Value = value }] }] };
+            var above150 = Mui(new MuiDataGridFilterItem { Field = "totalAmount", Operator = ">", Value = "150" });
+            var reports = db.Get<IReportV2Repository>();
+
+            var rows = grid switch
+            {
+                "email" => (await db.Get<IEmailDeliveryReportRepository>().GetEmailReportSummary("C1", Where("StatusGroup", "equal", "3"), Mar1)).Result.Select(r => r.DocumentNo),
+                "sms" => (await db.Get<ISmsDeliveryReportRepository>().GetSmsReportSummary("C1", Where("StatusGroup", "equal", "0"), Mar1)).Result.Select(r => r.DocumentNo),
+                "vat" => (await db.Get<IReportRepository>().GetReportVatSummaries("C1", Where("TotalDocument", "greaterthan", "1"))).Result.Select(r => r.JobOrderNo),
+                "tax" => (await reports.GetReportTax("C1", above150)).Result.Select(r => r.DocumentNo),
+                "daily" => (await reports.GetReportDailySummaries("C1", above150)).Result.Select(r => r.JobOrderNo),
+                "details" => (await reports.GetReportDailyDetails("C1", Mar1, new() { PageSize = 10, SortModel = [new() { Field = "totalAmount", Sort = "desc" }] })).Result.Select(r => r.DocumentNo),
+                _ => (await db.Get<ITransferRepository>().GetTransferReports("C1", new SyncfusionDataAdapterRequest { Take = 10, Sorted = [new() { Name = "DateStarted" }] })).Result.Select(r => r.DocumentNo),
+            };
+
+            Assert.Equal(expected, string.Join(",", rows));
+        }
+
+        [Theory]
         [InlineData(2001, 9999, 0)]
         [InlineData(2002, 9999, 1)]
         [InlineData(2003, 9999, 2)]

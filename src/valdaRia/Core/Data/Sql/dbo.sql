@@ -1,4 +1,3 @@
--- ==== i3 ====
 -- The conversation ids handed out by Conversation_Add: one row per id, numbered per environment, mode and tax id.
 CREATE TABLE [dbo].[Conversations] (
     [ConversationId] NVARCHAR(50) NOT NULL PRIMARY KEY,
@@ -27,7 +26,6 @@ BEGIN
 END
 GO
 
--- ==== i8 ====
 -- The stored procedures of the grids, dashboards and reports, with the functions they share.
 -- Grids: @Page is 0-based, a @PageSize of 0 or less (or int.MaxValue) returns every row; @SortBy is the grid's
 -- camelCase field and @SortOrder 'asc' or 'desc'; the page rows come first, then the total. A comma-joined filter
@@ -229,15 +227,15 @@ BEGIN
     SELECT COUNT(1) AS Total FROM [dbo].[DataGrid_TransferRdRows](@CompanyCode, @ProductFilter, @TypeFilter, @StatusFilter, @DateStart, @DateEnd, @Keyword);
 END
 GO
--- The documents counted per product, template, type and document date.
+-- The completed documents counted per product, template, type and document date.
 CREATE FUNCTION [dbo].[DataGrid_ReportRows](@CompanyCode nvarchar(50), @ProductFilter nvarchar(max), @DocumentTypeFilter nvarchar(max),
     @DateStart date, @DateEnd date, @Keyword nvarchar(200))
 RETURNS TABLE
 AS
 RETURN (
-    SELECT d.CompanyCode, d.ProductCode, d.TemplateNo, d.DocumentType, d.DateDocument, COUNT(1) AS TotalDocument
+    SELECT d.CompanyCode, d.ProductCode, d.TemplateNo, d.DocumentType, d.DateDocument, CAST(COUNT(1) AS int) AS TotalDocument
     FROM [dbo].[JobTaskDetails] d
-    WHERE d.DateDocument IS NOT NULL
+    WHERE d.StatusId = 9999 AND d.DateDocument IS NOT NULL
       AND (ISNULL(@CompanyCode, '') = '' OR d.CompanyCode = @CompanyCode)
       AND (@DateStart IS NULL OR d.DateDocument >= @DateStart)
       AND (@DateEnd IS NULL OR d.DateDocument < DATEADD(DAY, 1, @DateEnd))
@@ -698,7 +696,8 @@ BEGIN
     SET NOCOUNT ON;
     SELECT d.CompanyCode, d.ProductCode, d.TemplateNo, d.DocumentType, d.DateDocument, COUNT(1) AS TotalDocument
     FROM [dbo].[JobTaskDetails] d
-    WHERE (ISNULL(@CompanyCode, '') = '' OR d.CompanyCode = @CompanyCode)
+    WHERE d.StatusId = 9999
+      AND (ISNULL(@CompanyCode, '') = '' OR d.CompanyCode = @CompanyCode)
       AND EXISTS (SELECT 1 FROM [dbo].[JobTaskDetails] j
                   WHERE j.EtaxNo = @ETaxNo AND j.CompanyCode = d.CompanyCode AND j.ProductCode = d.ProductCode
                     AND j.TemplateNo = d.TemplateNo AND j.DocumentType = d.DocumentType AND j.DateDocument = d.DateDocument)
@@ -706,7 +705,6 @@ BEGIN
 END
 GO
 
--- ==== i7 ====
 -- The views and the table-valued and scalar functions the repositories read. Rules they share:
 -- a report counts a document once it is completed (JobTaskDetails.StatusId 9999, as the document-type
 -- dropdown and the transaction counts do); a company code or keyword of NULL or '' means any company or
@@ -715,8 +713,8 @@ GO
 -- The VAT totals of each job order over its completed documents.
 CREATE VIEW dbo.vwReportVats
 AS
-SELECT j.CompanyCode, j.JobOrderNo, MIN(j.DateCreated) AS DateCreated, COUNT(1) AS TotalDocument,
-       SUM(d.TotalAmount) AS TotalAmount, SUM(d.VatAmount) AS VatAmount
+SELECT j.CompanyCode, j.JobOrderNo, MIN(j.DateCreated) AS DateCreated, CAST(COUNT(1) AS int) AS TotalDocument,
+       CAST(SUM(d.TotalAmount) AS decimal(18,2)) AS TotalAmount, CAST(SUM(d.VatAmount) AS decimal(18,2)) AS VatAmount
 FROM dbo.JobTasks j
 JOIN dbo.JobTaskDetails d ON d.EtaxNo = j.EtaxNo
 WHERE d.StatusId = 9999
@@ -736,14 +734,14 @@ GO
 CREATE VIEW dbo.vwJobTaskDetailHistory
 AS
 SELECT d.EtaxNo AS ETaxNo, d.DocumentNo, d.CompanyCode, d.DocumentType, d.StatusId, d.DateCreated,
-       (SELECT COUNT(1) FROM dbo.JobTaskDetailHistory h WHERE h.EtaxNo = d.EtaxNo AND h.DocumentNo = d.DocumentNo) AS HistoryCount
+       CAST((SELECT COUNT(1) FROM dbo.JobTaskDetailHistory h WHERE h.EtaxNo = d.EtaxNo AND h.DocumentNo = d.DocumentNo) AS int) AS HistoryCount
 FROM dbo.JobTaskDetails d
 GO
 
 -- The completed documents of each company by type.
 CREATE VIEW dbo.vwJobTaskDetailCount
 AS
-SELECT d.CompanyCode, d.DocumentType, COUNT(1) AS TotalDocument
+SELECT d.CompanyCode, d.DocumentType, CAST(COUNT(1) AS int) AS TotalDocument
 FROM dbo.JobTaskDetails d
 WHERE d.StatusId = 9999
 GROUP BY d.CompanyCode, d.DocumentType
@@ -754,8 +752,8 @@ CREATE VIEW dbo.vwEmailDeliveryReports
 AS
 SELECT d.CompanyCode, j.JobOrderNo, d.ConversationId, e.EtaxNo, d.ProductCode, d.TemplateNo, e.DocumentNo,
        e.EmailAddress,
-       (SELECT MAX(p.EmailTemplateId) FROM dbo.products p
-        WHERE p.CompanyCode = d.CompanyCode AND p.ProductCode = d.ProductCode AND p.TemplateNo = d.TemplateNo) AS EmailTemplateId,
+       CAST((SELECT MAX(p.EmailTemplateId) FROM dbo.products p
+             WHERE p.CompanyCode = d.CompanyCode AND p.ProductCode = d.ProductCode AND p.TemplateNo = d.TemplateNo) AS int) AS EmailTemplateId,
        e.StatusId, e.Message, e.DateSent, e.DateModified, e.DateCompleted, d.BuyerNo, d.BuyerTaxNo, d.BuyerName
 FROM dbo.EmailDeliveryReports e
 JOIN dbo.JobTaskDetails d ON d.EtaxNo = e.EtaxNo AND d.DocumentNo = e.DocumentNo
@@ -765,7 +763,7 @@ GO
 -- The completed documents of each product and template on each document date.
 CREATE VIEW dbo.vwReportDateDocuments
 AS
-SELECT d.CompanyCode, d.ProductCode, d.TemplateNo, d.DateDocument, COUNT(1) AS TotalDocument
+SELECT d.CompanyCode, d.ProductCode, d.TemplateNo, d.DateDocument, CAST(COUNT(1) AS int) AS TotalDocument
 FROM dbo.JobTaskDetails d
 WHERE d.StatusId = 9999 AND d.DateDocument IS NOT NULL
 GROUP BY d.CompanyCode, d.ProductCode, d.TemplateNo, d.DateDocument
@@ -804,8 +802,8 @@ RETURN
 (
     SELECT t.*
     FROM (SELECT j.EtaxNo AS ETaxNo, j.JobOrderNo, j.CompanyCode, j.StatusId, j.DateCreated, j.DateRegenerated,
-                 (SELECT COUNT(1) FROM dbo.JobTaskDetails d WHERE d.EtaxNo = j.EtaxNo) AS TotalDocument,
-                 (SELECT COUNT(1) FROM dbo.JobTaskDetails d WHERE d.EtaxNo = j.EtaxNo AND d.StatusId = 9999) AS CompletedDocument,
+                 CAST((SELECT COUNT(1) FROM dbo.JobTaskDetails d WHERE d.EtaxNo = j.EtaxNo) AS int) AS TotalDocument,
+                 CAST((SELECT COUNT(1) FROM dbo.JobTaskDetails d WHERE d.EtaxNo = j.EtaxNo AND d.StatusId = 9999) AS int) AS CompletedDocument,
                  CONCAT(j.EtaxNo, ' ', j.JobOrderNo, ' ', j.CompanyCode) AS Keyword
           FROM dbo.JobTasks j
           WHERE (ISNULL(@companyCode, '') = '' OR j.CompanyCode = @companyCode)
@@ -895,8 +893,8 @@ RETURN
 (
     SELECT t.*
     FROM (SELECT c.CompanyCode, c.CompanyName, c.TaxId, c.IsActive, c.DateCreated,
-                 (SELECT COUNT(1) FROM dbo.products p WHERE p.CompanyCode = c.CompanyCode) AS TotalProduct,
-                 (SELECT COUNT(1) FROM dbo.JobTaskDetails d WHERE d.CompanyCode = c.CompanyCode AND d.StatusId = 9999) AS TotalDocument,
+                 CAST((SELECT COUNT(1) FROM dbo.products p WHERE p.CompanyCode = c.CompanyCode) AS int) AS TotalProduct,
+                 CAST((SELECT COUNT(1) FROM dbo.JobTaskDetails d WHERE d.CompanyCode = c.CompanyCode AND d.StatusId = 9999) AS int) AS TotalDocument,
                  CONCAT(c.CompanyCode, ' ', c.CompanyName, ' ', c.TaxId) AS Keyword
           FROM dbo.Companies c) t
     WHERE ISNULL(@keyword, '') = '' OR t.Keyword LIKE '%' + @keyword + '%'
