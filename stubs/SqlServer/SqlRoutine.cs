@@ -51,10 +51,9 @@ namespace SqlServer
         // text as TEXT.
         private static string SqliteType(string type) => type.ToLowerInvariant() switch
         {
-            "int" or "bigint" or "smallint" or "tinyint" or "bit" => "INTEGER",
-            "decimal" or "numeric" or "money" or "smallmoney" => "NUMERIC",
-            "float" or "real" => "REAL",
-            "binary" or "varbinary" or "image" => "BLOB",
+            "int" or "bigint" or "smallint" or "bit" => "INTEGER",
+            "decimal" or "numeric" => "NUMERIC",
+            "float" => "REAL",
             _ => "TEXT",
         };
 

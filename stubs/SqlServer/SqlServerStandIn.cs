@@ -105,19 +105,17 @@ namespace SqlServer
             // T-SQL functions SQLite lacks (ISNULL is rewritten to IFNULL; SQLite has CONCAT).
             Sqlite.CreateFunction("getdate", () => DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture));
             Sqlite.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant());
-            Sqlite.CreateFunction("len", (string value) => value?.TrimEnd(' ').Length);
             Sqlite.CreateFunction("year", (string date) => date == null ? (int?)null : ParseDate(date).Year);
             Sqlite.CreateFunction("month", (string date) => date == null ? (int?)null : ParseDate(date).Month);
             Sqlite.CreateFunction("day", (string date) => date == null ? (int?)null : ParseDate(date).Day);
             Sqlite.CreateFunction("datefromparts", (int? year, int? month, int? day) =>
                 year == null || month == null || day == null ? null : new DateTime(year.Value, month.Value, day.Value).ToString(DateFormat, CultureInfo.InvariantCulture));
-            // DATEADD(part, n, date) and CONVERT(date|datetime|datetime2, value), the keyword passed as text (TSqlRewriter.DatePart).
+            // DATEADD(day, n, date) and CONVERT(date, value), the keyword passed as text (TSqlRewriter.DatePart).
             Sqlite.CreateFunction("dateadd", (string part, long? number, string date) => date == null || number == null ? null
                 : Text(DateAdd(part, number.Value, ParseDate(date))));
-            Sqlite.CreateFunction("convert", (string type, object value) => value is not string text || !type.StartsWith("date", StringComparison.OrdinalIgnoreCase) ? value
-                : Text(type.Equals("date", StringComparison.OrdinalIgnoreCase) ? ParseDate(text).Date : ParseDate(text)));
+            Sqlite.CreateFunction("convert", (string type, object value) => value is string text && type.Equals("date", StringComparison.OrdinalIgnoreCase)
+                ? Text(ParseDate(text).Date) : value);
             // What EF Core's SQLite provider registers itself only when its connection is a SqliteConnection.
-            Sqlite.CreateFunction("regexp", (string pattern, string input) => pattern == null || input == null ? (bool?)null : Regex.IsMatch(input, pattern), true);
             Sqlite.CreateFunction("ef_mod", (object dividend, object divisor) => dividend is null or DBNull || divisor is null or DBNull ? null
                 : dividend is string text ? ParseDecimal(text) % Convert.ToDecimal(divisor, CultureInfo.InvariantCulture)
                 : (object)(Convert.ToDouble(dividend, CultureInfo.InvariantCulture) % Convert.ToDouble(divisor, CultureInfo.InvariantCulture)), true);
@@ -137,18 +135,8 @@ namespace SqlServer
         private static DateTime ParseDate(string text) => DateTime.Parse(text, CultureInfo.InvariantCulture);
         private static string Text(DateTime date) => date.ToString(DateFormat, CultureInfo.InvariantCulture);
 
-        private static DateTime DateAdd(string part, long n, DateTime date) => part.ToLowerInvariant() switch
-        {
-            "year" or "yy" or "yyyy" => date.AddYears((int)n),
-            "quarter" or "qq" or "q" => date.AddMonths(3 * (int)n),
-            "month" or "mm" or "m" => date.AddMonths((int)n),
-            "week" or "wk" or "ww" => date.AddDays(7 * n),
-            "hour" or "hh" => date.AddHours(n),
-            "minute" or "mi" or "n" => date.AddMinutes(n),
-            "second" or "ss" or "s" => date.AddSeconds(n),
-            "millisecond" or "ms" => date.AddMilliseconds(n),
-            _ => date.AddDays(n), // day, dd, d, dayofyear, dy, y, weekday, dw, w
-        };
+        private static DateTime DateAdd(string part, long n, DateTime date) =>
+            part.Equals("day", StringComparison.OrdinalIgnoreCase) ? date.AddDays(n) : throw new NotSupportedException($"DATEADD({part}, ...) is not run by the stand-in.");
 
         private static decimal ParseDecimal(string text) => decimal.Parse(text, NumberStyles.Number, CultureInfo.InvariantCulture);
     }

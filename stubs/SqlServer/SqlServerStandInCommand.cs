@@ -93,7 +93,7 @@ namespace SqlServer
             return arguments;
         }
 
-        // EXEC name a, @p = b, @x OUTPUT: arguments by position or by name; DEFAULT leaves the default.
+        // EXEC name a, b, @x OUTPUT: arguments by position.
         private List<(SqlVariable Declared, object Value, DbParameter Output)> PositionalArguments(SqlRoutine procedure, string text, Scope caller)
         {
             var arguments = new List<(SqlVariable, object, DbParameter)>();
@@ -101,16 +101,14 @@ namespace SqlServer
             var position = 0;
             foreach (var argument in TSqlRewriter.SplitTopLevel(text, ','))
             {
-                var m = Regex.Match(TSqlRewriter.Mask(argument), @"^\s*(?:@(\w+)\s*=\s*)?(.*?)(?:\s+(OUT|OUTPUT))?\s*$", Options);
-                var declared = m.Groups[1].Success ? procedure.Parameters.Find(v => Same(v.Name, m.Groups[1].Value)) : procedure.Parameters.ElementAtOrDefault(position++)
+                var m = Regex.Match(TSqlRewriter.Mask(argument), @"^\s*(.*?)(?:\s+(OUT|OUTPUT))?\s*$", Options);
+                var declared = procedure.Parameters.ElementAtOrDefault(position++)
                     ?? throw new InvalidOperationException($"Procedure {procedure.Name} has too many arguments.");
-                if (declared == null) throw new InvalidOperationException($"@{m.Groups[1].Value} is not a parameter for procedure {procedure.Name}.");
-                var expression = m.Groups[2].Of(argument);
-                if (expression.Equals("DEFAULT", StringComparison.OrdinalIgnoreCase)) continue;
+                var expression = m.Groups[1].Of(argument);
                 var variable = Regex.Match(expression, @"^@(\w+)$");
                 var value = !variable.Success ? Evaluate(expression, caller)
                     : caller.Values.TryGetValue(variable.Groups[1].Value, out var v) ? v : throw new InvalidOperationException($"Must declare the scalar variable \"{expression}\".");
-                var output = m.Groups[3].Success && variable.Success ? _parameters.Cast<DbParameter>().FirstOrDefault(p => Same(Bare(p.ParameterName), variable.Groups[1].Value)) : null;
+                var output = m.Groups[2].Success && variable.Success ? _parameters.Cast<DbParameter>().FirstOrDefault(p => Same(Bare(p.ParameterName), variable.Groups[1].Value)) : null;
                 arguments.Add((declared, value, output));
             }
             return arguments;

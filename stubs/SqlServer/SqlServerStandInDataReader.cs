@@ -133,8 +133,6 @@ namespace SqlServer
                 : type == typeof(int) ? GetInt32(ordinal) : type == typeof(long) ? GetInt64(ordinal) : type == typeof(float) ? GetFloat(ordinal)
                 : type == typeof(double) ? GetDouble(ordinal) : type == typeof(decimal) ? GetDecimal(ordinal) : type == typeof(string) ? GetString(ordinal)
                 : type == typeof(char) ? GetChar(ordinal) : type == typeof(DateTime) ? GetDateTime(ordinal) : type == typeof(Guid) ? GetGuid(ordinal)
-                : type == typeof(DateTimeOffset) ? DateTimeOffset.Parse(GetString(ordinal), Invariant)
-                : type == typeof(TimeSpan) ? TimeSpan.Parse(GetString(ordinal), Invariant)
                 : GetValue(ordinal));
         }
 

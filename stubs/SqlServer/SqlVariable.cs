@@ -28,16 +28,13 @@ namespace SqlServer
                 "int" => System.Convert.ToInt32(value, c),
                 "bigint" => System.Convert.ToInt64(value, c),
                 "smallint" => System.Convert.ToInt16(value, c),
-                "tinyint" => System.Convert.ToByte(value, c),
                 "bit" => text != null && long.TryParse(text, out var n) ? n != 0 : System.Convert.ToBoolean(value, c),
-                "decimal" or "numeric" or "money" or "smallmoney" => System.Convert.ToDecimal(value, c),
+                "decimal" or "numeric" => System.Convert.ToDecimal(value, c),
                 "float" => System.Convert.ToDouble(value, c),
-                "real" => System.Convert.ToSingle(value, c),
                 "date" => ToDateTime(value).Date,
                 "datetime" or "datetime2" or "smalldatetime" => ToDateTime(value),
-                "datetimeoffset" => value is DateTimeOffset ? value : DateTimeOffset.Parse(text ?? value.ToString(), c),
                 "uniqueidentifier" => value is Guid ? value : Guid.Parse(value.ToString()),
-                "char" or "varchar" or "nchar" or "nvarchar" or "text" or "ntext" or "sysname" => text ?? System.Convert.ToString(value, c),
+                "char" or "varchar" or "nchar" or "nvarchar" or "text" or "ntext" => text ?? System.Convert.ToString(value, c),
                 _ => value,
             };
         }
@@ -46,7 +43,6 @@ namespace SqlServer
         private static DateTime ToDateTime(object value) => value switch
         {
             DateTime d => d,
-            DateTimeOffset o => o.DateTime,
             string s when s.Trim().Length == 0 => new DateTime(1900, 1, 1),
             _ => DateTime.Parse(value.ToString(), CultureInfo.InvariantCulture),
         };

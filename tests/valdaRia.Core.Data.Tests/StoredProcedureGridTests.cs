@@ -228,6 +228,7 @@ namespace valdaRia.Core.Data.Tests
         {
             using var db = Db(Doc("D1"), Doc("D2"), Doc("D3", d => d.StatusId = 9100));
             var reports = db.Get<IReportV2Repository>();
+            await db.Get<IStoreProcedureRepository>().UpdateReportDateDocumentByETaxNo("C1", "E1");
 
             var page = await reports.GetReportDateDocuments("C1", Grid());
             var view = await reports.GetProductDailyReportDateDocuments("C1", "P1", "01", D(1));

@@ -93,14 +93,6 @@ namespace valdaRia.Core.Data.Tests
             Assert.Equal((2002, 2003, null), (docs[0].EmailStatusId, docs[0].SmsstatusId, docs[1].EmailStatusId));
         }
 
-        [Fact]
-        public async Task UpdateReportDateDocumentsRunsForAJob()
-        {
-            using var db = Db(Daily());
-
-            Assert.Null(await Record.ExceptionAsync(() => db.Get<IStoreProcedureRepository>().UpdateReportDateDocumentByETaxNo("C1", "E1")));
-        }
-
         [Theory]
         [InlineData(null, "2001:1,2002:1,2003:1")]
         [InlineData("dateDocument", "2001:1,2002:2,2003:1")]
