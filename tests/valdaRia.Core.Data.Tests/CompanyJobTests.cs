@@ -43,6 +43,7 @@ public class CompanyJobTests
         var a = await r.GetGuidByCompanyCode("A");
         Assert.NotEqual(Guid.Empty, a);
         Assert.Equal("A", (await r.GetByGuid(a)).CompanyCode);
+        Assert.NotEqual(a, await r.GetGuidByCompanyCode("B"));
     }
 
     [Fact]

@@ -694,14 +694,11 @@ CREATE PROCEDURE [dbo].[Update_ReportDateDocuments]
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT d.CompanyCode, d.ProductCode, d.TemplateNo, d.DocumentType, d.DateDocument, COUNT(1) AS TotalDocument
-    FROM [dbo].[JobTaskDetails] d
-    WHERE d.StatusId = 9999
-      AND (ISNULL(@CompanyCode, '') = '' OR d.CompanyCode = @CompanyCode)
-      AND EXISTS (SELECT 1 FROM [dbo].[JobTaskDetails] j
-                  WHERE j.EtaxNo = @ETaxNo AND j.CompanyCode = d.CompanyCode AND j.ProductCode = d.ProductCode
-                    AND j.TemplateNo = d.TemplateNo AND j.DocumentType = d.DocumentType AND j.DateDocument = d.DateDocument)
-    GROUP BY d.CompanyCode, d.ProductCode, d.TemplateNo, d.DocumentType, d.DateDocument;
+    SELECT r.*
+    FROM [dbo].[DataGrid_ReportRows](@CompanyCode, NULL, NULL, NULL, NULL, NULL) r
+    WHERE EXISTS (SELECT 1 FROM [dbo].[JobTaskDetails] j
+                  WHERE j.EtaxNo = @ETaxNo AND j.CompanyCode = r.CompanyCode AND j.ProductCode = r.ProductCode
+                    AND j.TemplateNo = r.TemplateNo AND j.DocumentType = r.DocumentType AND j.DateDocument = r.DateDocument);
 END
 GO
 
