@@ -83,8 +83,8 @@ public class CompanyRepository : Repository<Company>, ICompanyRepository
     }
 
     /// <summary>
-    /// Falls back to a product with this subdomain when no active company owns it. A missing
-    /// product there throws on product.CompanyCode rather than returning null.
+    /// Falls back to a product with this subdomain when no active company owns it; null when
+    /// neither matches.
     /// </summary>
     public async Task<Company> GetBySubDomain(string subDomain)
     {

@@ -151,8 +151,8 @@ namespace valdaRia.Core.Data.Repository
             }
       
             // The procedure is called directly on the context's connection through Dapper, and
-            // only the first result set is read.
-            var result = await DbContext.Database.GetDbConnection().QueryMultipleAsync("[dbo].[DataGrid_Email]", parameters, null, null, System.Data.CommandType.StoredProcedure);
+            // only the first result set is read; disposing the reader releases the rest.
+            using var result = await DbContext.Database.GetDbConnection().QueryMultipleAsync("[dbo].[DataGrid_Email]", parameters, null, null, System.Data.CommandType.StoredProcedure);
             return result.Read<EmailDeliveryReportSummary>().ToList();
         }
     }

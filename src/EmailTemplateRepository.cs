@@ -119,13 +119,12 @@ public class EmailTemplateRepository : Repository<EmailTemplate>, IEmailTemplate
     public async Task<EmailTemplate?> GetByDisplayTemplateIdAndCompanyCodeAsync(int displayTemplateId, string companyCode)
     {
         // The filtered Include loads only the active contents of the requested display template,
-        // and the Any condition skips templates that have none. FirstOrDefault picks an arbitrary
-        // match when several templates of the company qualify, because ordering by CompanyCode
-        // does not separate rows that share one code.
+        // and the Any condition skips templates that have none. When several templates of the
+        // company qualify, the most recently created one wins, as in GetByCompanyCodeAsync.
         var emailTemplate = await DbSet.AsNoTracking()
             .Include(x => x.EmailTemplateContents.Where(c => c.IsActive && c.DisplayTemplateId == displayTemplateId))
             .Where(x => x.CompanyCode == companyCode && x.EmailTemplateContents.Any(c => c.DisplayTemplateId == displayTemplateId && c.IsActive))
-            .OrderBy(x => x.CompanyCode)
+            .OrderByDescending(x => x.DateCreated)
             .FirstOrDefaultAsync();
 
         // Replace EmailTemplateContents with latest version per LanguageCode
@@ -152,10 +151,11 @@ public class EmailTemplateRepository : Repository<EmailTemplate>, IEmailTemplate
     public async Task<EmailTemplate?> GetByDisplayTemplateIdAndCompanyCodeForUpdateAsync(int displayTemplateId, string companyCode)
     {
         // The query is tracked and does not filter on IsActive, so the caller can change any
-        // version of the contents and then save.
+        // version of the contents and then save. The most recently created template wins, as in
+        // GetByDisplayTemplateIdAndCompanyCodeAsync.
         var emailTemplate = await DbSet.Include(x => x.EmailTemplateContents.Where(c => c.DisplayTemplateId == displayTemplateId))
             .Where(x => x.CompanyCode == companyCode && x.EmailTemplateContents.Any(c => c.DisplayTemplateId == displayTemplateId))
-            .OrderBy(x => x.CompanyCode)
+            .OrderByDescending(x => x.DateCreated)
             .FirstOrDefaultAsync();
 
         // Keep only the contents of the requested display template
@@ -163,7 +163,13 @@ public class EmailTemplateRepository : Repository<EmailTemplate>, IEmailTemplate
         {
             // This repeats the filter from the filtered Include so that the result holds only the
             // requested display template's contents, even if the context already tracks other
-            // contents of this template.
+            // contents of this template. Those are detached first, so leaving them out of the
+            // tracked collection does not mark them as removed on the next save.
+            foreach (var other in emailTemplate.EmailTemplateContents?.Where(c => c.DisplayTemplateId != displayTemplateId).ToList() ?? [])
+            {
+                Db.Entry(other).State = EntityState.Detached;
+            }
+
             emailTemplate.EmailTemplateContents = emailTemplate.EmailTemplateContents?
                 .Where(c => c.DisplayTemplateId == displayTemplateId)
                 .ToList() ?? [];

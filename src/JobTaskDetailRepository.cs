@@ -103,9 +103,9 @@ namespace valdaRia.Core.Data.Repository
             var statements = adapter.CreateSqlStatement("dbo.TvfJobTaskDetails(@eTaxNo, @companyCode, @dateLimit, @keyword)", adapterRequest, out var parameters);
 
             // Adds the function arguments to the parameters the adapter already bound for filters
-            // and paging. A null companyCode or keyword goes to the function as SQL NULL, and a
-            // default dateLimit goes as DateTime.MinValue.
-            parameters.AddDynamicParams(new { eTaxNo, companyCode, dateLimit, keyword });
+            // and paging. A null companyCode or keyword, and a default dateLimit, go to the function
+            // as SQL NULL, so no limit applies; DateTime.MinValue is out of a datetime's range.
+            parameters.AddDynamicParams(new { eTaxNo, companyCode, dateLimit = dateLimit == default ? (DateTime?)null : dateLimit, keyword });
             var result = await _context.Database.GetDbConnection().QueryAsync<JobTaskDetailSummary>(statements[0], parameters);
 
             int totalCount;

@@ -196,14 +196,18 @@ namespace valdaRia.Core.Data.Repository
                 product.CanEditSmsTelNo = productData.CanEditSmsTelNo;
                 product.IsSigning = productData.IsSigning;
 
-                // Every token in the request is written to the same row, the first one matching
-                // the product's key, so only the last token's value remains. This throws if the
-                // token list is null or no row matches.
+                // Each token in the request is written to its own row of the product's key, in row
+                // order; a token with no row left gets a new, active one. This throws if the token
+                // list is null.
+                var tokenIndex = 0;
                 foreach (var token in productData.TemplateTokens)
                 {
-                    var templateToken = await Db.TemplateTokens.FirstOrDefaultAsync(w => w.CompanyCode == productData.CompanyCode
-                                                                                      && w.ProductCode == productData.ProductCode
-                                                                                      && w.TemplateNo == productData.TemplateNo);
+                    var templateToken = await Db.TemplateTokens.Where(w => w.CompanyCode == productData.CompanyCode
+                                                                        && w.ProductCode == productData.ProductCode
+                                                                        && w.TemplateNo == productData.TemplateNo)
+                                                               .OrderBy(w => w.Id).Skip(tokenIndex++).FirstOrDefaultAsync()
+                                        ?? Db.Add(new TemplateToken { CompanyCode = productData.CompanyCode, ProductCode = productData.ProductCode,
+                                                                      TemplateNo = productData.TemplateNo, IsActive = true, DateCreated = today, CreatedBy = user }).Entity;
 
                     templateToken.Token = token.Token;
                     templateToken.DateModified = today;
@@ -232,9 +236,16 @@ namespace valdaRia.Core.Data.Repository
                 product.DateModified = today;
                 product.ModifiedBy = userName;
 
-                // Template tokens for the whole company receive the new state. A product match
-                // needs both the product and company codes.
-                await templateTokenRepository.UpdateTemplateTokenInActiveByCompanyCode(productData.CompanyCode, userName, product.IsActive);
+                // Only the template tokens of this product's key receive the new state. A product
+                // match needs both the product and company codes.
+                foreach (var templateToken in await Db.TemplateTokens.Where(w => w.CompanyCode == product.CompanyCode
+                                                                              && w.ProductCode == product.ProductCode
+                                                                              && w.TemplateNo == product.TemplateNo).ToListAsync())
+                {
+                    templateToken.IsActive = product.IsActive;
+                    templateToken.DateModified = today;
+                    templateToken.ModifiedBy = userName;
+                }
 
                 Db.Update(product);
             }

@@ -114,11 +114,11 @@ public class SmsDeliveryReportV2Repository : Repository<SmsdeliveryReport>,
         if (!string.IsNullOrEmpty(request.Keyword))
             parameters.Add("@Keyword", request.Keyword);
 
-        var reader = await context.Database.GetDbConnection().QueryMultipleAsync(
+        using var reader = await context.Database.GetDbConnection().QueryMultipleAsync(
             "[dbo].[DataGrid_Sms]", parameters, commandType: CommandType.StoredProcedure);
 
         // Only the first result set is read; any further sets the procedure returns are left
-        // unread.
+        // unread and released with the reader.
         return [.. reader.Read<SmsDeliveryReportSummary>()];
     }
 }

@@ -342,8 +342,8 @@ namespace valdaRia.Core.Data.Repository
 
                 var connection = DbContext.Database.GetDbConnection();
                 // The procedure may return more than one result set, but only the first is read as
-                // report rows. Any later sets are left unread on the grid reader.
-                var gridReader = await connection.QueryMultipleAsync(command);
+                // report rows. Any later sets are left unread and released with the grid reader.
+                using var gridReader = await connection.QueryMultipleAsync(command);
                 // Passing true buffers the whole first set into memory before ToList runs, so the
                 // rows stay usable after the reader moves on.
                 return gridReader.Read<ReportJobTaskDaily>(true).ToList();

@@ -26,8 +26,8 @@ public class SubscriptionV2Repository : Repository<Subscription>, ISubscriptionV
 
     /// <summary>
     /// Upserts a subscription by RefClientId inside one transaction. Returns false when RefClientId
-    /// is not an integer or no company matches it. Any exception rolls back and is rethrown
-    /// wrapped.
+    /// is not an integer or no company matches it. Any exception rolls back and is rethrown as it
+    /// is, so a retrying execution strategy can tell a transient failure.
     /// </summary>
     public async Task<bool> UpdateSubscription(Subscription subscription)
     {
@@ -89,7 +89,7 @@ public class SubscriptionV2Repository : Repository<Subscription>, ISubscriptionV
 
                 if (incomingDetail != null)
                 {
-                    logger.LogInformation("UpdateSubscriptionDetails started for SubscriptionId: {SubscriptionId}", subscription.SubscriptionId);
+                    logger.LogInformation("UpdateSubscriptionDetails started for SubscriptionId: {SubscriptionId}", existing.SubscriptionId);
                     if (existingDetail != null)
                     {
                         existingDetail.CoinVolumeJson = incomingDetail.CoinVolumeJson;
@@ -126,7 +126,7 @@ public class SubscriptionV2Repository : Repository<Subscription>, ISubscriptionV
             {
                 await transaction.RollbackAsync();
                 logger.LogError(ex, "UpdateSubscription failed for RefClientId: {RefClientId}, transaction rolled back", subscription.RefClientId);
-                throw new Exception($"UpdateSubscription failed for RefClientId: {subscription.RefClientId}", ex);
+                throw;
             }
         });
     }
@@ -170,7 +170,7 @@ public class SubscriptionV2Repository : Repository<Subscription>, ISubscriptionV
         catch (Exception ex)
         {
             logger.LogError(ex, "InsertSubscription failed for RefClientId: {RefClientId}", subscription.RefClientId);
-            throw new Exception($"InsertSubscription failed for RefClientId: {subscription.RefClientId}", ex);
+            throw;
         }
     }
 

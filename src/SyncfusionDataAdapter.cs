@@ -178,7 +178,8 @@ public class SyncfusionDataAdapter<T> where T : class
     }
 
     /// <summary>
-    /// Fields unknown to T produce an empty string, so they never reach the SQL text.
+    /// Fields unknown to T are left out, and a predicate or group with none known produces an
+    /// empty string, so they never reach the SQL text.
     /// </summary>
     protected string CreateWhereStatement(SyncfusionDataAdapterPredicate predicate)
     {
@@ -190,14 +191,14 @@ public class SyncfusionDataAdapter<T> where T : class
                 var propertyName = PropertyName(item.Field);
                 if (propertyName == null)
                 {
-                    return string.Empty;
+                    continue;
                 }
 
                 var parameter = AddParameter(item.Value);
                 statements.Add($"({item.ToString(propertyName, parameter)})");
             }
 
-            return $"({string.Join($" {SqlCondition(predicate.Condition)} ", statements)})";
+            return statements.Count == 0 ? string.Empty : $"({string.Join($" {SqlCondition(predicate.Condition)} ", statements)})";
         }
         else
         {

@@ -97,12 +97,13 @@ namespace valdaRia.Core.Data.Repository
         }
 
         /// <summary>
-        /// Product codes must be unique among the matched rows to serve as dictionary keys.
+        /// One token per product code: a product with several templates keeps its first token.
         /// </summary>
         public async Task<Dictionary<string, TemplateToken>> GetByProductCodes(List<string> productCode)
         {
-            return await DbSet
-                .Where(w => productCode.ToHashSet().Contains(w.ProductCode)).ToDictionaryAsync(k => k.ProductCode, v => v);
+            return (await DbSet
+                .Where(w => productCode.ToHashSet().Contains(w.ProductCode)).OrderBy(w => w.Id).ToListAsync())
+                .GroupBy(w => w.ProductCode).ToDictionary(g => g.Key, g => g.First());
         }
 
         public async Task<TemplateToken> AddTemplateToken(TemplateToken templateToken, string user)

@@ -286,7 +286,7 @@ namespace valdaRia.Core.Data.Repository
 
             // The command is run through the context's own connection, so it shares whatever
             // connection state Entity Framework Core holds for this context.
-            var reader = await DbContext.Database.GetDbConnection().QueryMultipleAsync(command);
+            using var reader = await DbContext.Database.GetDbConnection().QueryMultipleAsync(command);
 
             // Only the first result set is read, and each row contributes just its StatusGroup
             // value.

@@ -248,10 +248,10 @@ namespace valdaRia.Core.Data.Repository
                 sp.Add("@Keyword", request.Keyword);
             }
             // Only the first result set is read; any later sets the procedure returns are not
-            // read.
-            var queryResult = (await DbContext.Database.GetDbConnection()
-                                    .QueryMultipleAsync("[dbo].[DataGrid_TransferRd]", sp, commandType: CommandType.StoredProcedure)).Read<TransferDeliveryReportV2>()
-                                    ;
+            // read, and disposing the grid reader releases them.
+            using var gridReader = await DbContext.Database.GetDbConnection()
+                                    .QueryMultipleAsync("[dbo].[DataGrid_TransferRd]", sp, commandType: CommandType.StoredProcedure);
+            var queryResult = gridReader.Read<TransferDeliveryReportV2>();
 
             var listRd = queryResult.ToList();
 

@@ -36,10 +36,11 @@ namespace SqlServer
         public override int ExecuteNonQuery() => Build().ExecuteNonQuery();
         public override object ExecuteScalar() => Build().ExecuteScalar();
 
-        // CloseConnection would close the SQLite connection and lose the database: the stand-in stays open instead.
+        // CloseConnection would close the SQLite connection and lose the database: the reader closes the stand-in instead.
         // The reader types each column once, as SqlDataReader does (SqlServerStandInDataReader).
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) =>
-            new SqlServerStandInDataReader(Build().ExecuteReader(behavior & ~CommandBehavior.CloseConnection));
+            new SqlServerStandInDataReader(Build().ExecuteReader(behavior & ~CommandBehavior.CloseConnection),
+                behavior.HasFlag(CommandBehavior.CloseConnection) ? _standIn : null);
 
         protected override void Dispose(bool disposing)
         {

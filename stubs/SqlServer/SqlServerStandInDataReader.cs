@@ -15,14 +15,17 @@ namespace SqlServer
     {
         private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
         private readonly SqliteDataReader _inner;
+        private readonly SqlServerStandIn _closeConnection;
         private readonly List<object[]> _rows = new();
         private string[] _names;
         private Type[] _types;
         private int _row;
 
-        internal SqlServerStandInDataReader(SqliteDataReader inner)
+        // closeConnection: the stand-in to close with this reader (CommandBehavior.CloseConnection), or null.
+        internal SqlServerStandInDataReader(SqliteDataReader inner, SqlServerStandIn closeConnection)
         {
             _inner = inner;
+            _closeConnection = closeConnection;
             ReadResultSet();
         }
 
@@ -138,11 +141,19 @@ namespace SqlServer
 
         public override IEnumerator GetEnumerator() => new DbEnumerator(this);
 
-        public override void Close() => _inner.Close();
+        public override void Close()
+        {
+            _inner.Close();
+            _closeConnection?.Close();
+        }
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing) _inner.Dispose();
+            if (disposing)
+            {
+                _inner.Dispose();
+                _closeConnection?.Close();
+            }
             base.Dispose(disposing);
         }
 

@@ -87,6 +87,7 @@ namespace valdaRia.Core.Data.Tests
         [InlineData("{sorted:[],where:[],search:[]}", "C1,C2,C3,C4")]
         [InlineData("{search:[{fields:['Name'],key:'x'}],where:[{isComplex:true,predicates:[{field:'Name',operator:'equal',value:'x'}]}]}", "C1,C2,C3,C4")]
         [InlineData("{where:[{field:'CompanyName',operator:'equal',value:'Delta'}]}", "C4")]
+        [InlineData("{where:[{isComplex:true,predicates:[{isComplex:true,predicates:[{field:'nope',operator:'equal',value:'x'},{field:'CompanyName',operator:'equal',value:'Delta'}]}]}]}", "C4")]
         public async Task CompanyGetAll_LeavesOutWhatIsEmptyOrNamesNoColumn(string json, string codes)
         {
             using var db = Companies();

@@ -17,7 +17,7 @@ public class MailAndPdfTemplateTests
     {
         using var db = new TestDb();
         db.Seed(MailTemplate("old", 1, Mail(5, "th", 1)), MailTemplate("new", 2, Mail(5, "th", 1)), MailTemplate("main", 3, Mail(6, "th", 1), Mail(6, "th", 2), Mail(6, "th", 3, false), Mail(6, "en", 1)),
-            MailTemplate("off", 4, Mail(7, "th", 1, false)), new EmailTemplate { CompanyCode = "C2", TemplateName = "a" },
+            MailTemplate("off", 4, Mail(7, "th", 1, false)), new EmailTemplate { CompanyCode = "C2", TemplateName = "a", EmailTemplateContents = [Mail(8, "th", 1), Mail(9, "th", 1)] },
             new EmailTemplateSetting { CompanyProfileId = "CP", DocumentCode = "T02", EmailTemplateId = 3 }, new EmailTemplateSetting { CompanyProfileId = "CP", DocumentCode = "T01" });
         var repo = db.Get<IEmailTemplateRepository>();
         var contents = db.Get<IEmailTemplateContentRepository>();
@@ -31,6 +31,11 @@ public class MailAndPdfTemplateTests
         Assert.Equal(["en1", "th2"], (await repo.GetByDisplayTemplateIdAndCompanyCodeAsync(6, "C1")).EmailTemplateContents.Select(c => c.Subject).Order());
         Assert.Null(await repo.GetByDisplayTemplateIdAndCompanyCodeAsync(7, "C1"));
         Assert.Equal(4, (await repo.GetByDisplayTemplateIdAndCompanyCodeForUpdateAsync(6, "C1")).EmailTemplateContents.Count);
+        Assert.Equal(("new", "new"), ((await repo.GetByDisplayTemplateIdAndCompanyCodeAsync(5, "C1")).TemplateName, (await repo.GetByDisplayTemplateIdAndCompanyCodeForUpdateAsync(5, "C1")).TemplateName));
+        await repo.GetByDisplayTemplateIdAndCompanyCodeForUpdateAsync(8, "C2");
+        Assert.Single((await repo.GetByDisplayTemplateIdAndCompanyCodeForUpdateAsync(9, "C2")).EmailTemplateContents);
+        await db.Context.SaveChangesAsync();
+        Assert.Equal(2, db.Context.Set<EmailTemplateContent>().Count(c => c.DisplayTemplateId >= 8));
         var count = await repo.GetTemplateCountByCompanyCodeAsync("C1");
         Assert.Equal((4, 3), (count.TotalTemplate, count.ActiveTemplate));
 

@@ -31,7 +31,7 @@ public class ProductUserJobTests
         a2.TemplateNo = "0002";
         db.Seed(JobRows.Product("A", "P"), JobRows.Product("A", "P", "0002"), JobRows.Product("B", "P"), JobRows.Token("a1", "A"), a2, JobRows.Token("b1", "B"));
         var repo = db.Get<IProductRepository>();
-        var form = new ProductViewModel { CompanyCode = "B", ProductCode = "P", TemplateNo = "0001", ProductName = "Invoice", IsPdf = true, TemplateTokens = [new TemplateTokenItem { Token = "new" }] };
+        var form = new ProductViewModel { CompanyCode = "B", ProductCode = "P", TemplateNo = "0001", ProductName = "Invoice", IsPdf = true, ExternalSftppassword = "pw", ExternalSftppath = "/in", TemplateTokens = [new TemplateTokenItem { Token = "new" }] };
 
         Assert.True(await repo.UpdateProduct(form, "editor"));
         (form.CompanyCode, form.TemplateNo, form.TemplateTokens) = ("A", "0002", [new TemplateTokenItem { Token = "new2" }]);
@@ -40,19 +40,23 @@ public class ProductUserJobTests
         Assert.Equal(["A0001 0 ", "A0002 3 editor2", "B0001 3 editor"], db.Context.Products.AsNoTracking().OrderBy(p => p.CompanyCode).ThenBy(p => p.TemplateNo)
             .AsEnumerable().Select(p => $"{p.CompanyCode}{p.TemplateNo} {p.WorkingFlag} {p.ModifiedBy}"));
         Assert.Equal(["a1", "new2", "new"], db.Context.TemplateTokens.AsNoTracking().OrderBy(t => t.CompanyCode).ThenBy(t => t.TemplateNo).Select(t => t.Token));
+        (form.CompanyCode, form.TemplateNo, form.TemplateTokens) = ("A", "0001", [new TemplateTokenItem { Token = "x1" }, new TemplateTokenItem { Token = "x2" }]);
+        Assert.True(await repo.UpdateProduct(form, "editor3"));
+        Assert.Equal(["x1", "x2"], db.Context.TemplateTokens.AsNoTracking().Where(t => t.CompanyCode == "A" && t.TemplateNo == "0001").OrderBy(t => t.Id).Select(t => t.Token));
+        Assert.Equal("pw", db.Context.Products.AsNoTracking().Single(p => p.CompanyCode == "B").ExternalSftppassword);
     }
 
     [Fact]
     public async Task UpdateProductInActiveTogglesProductAndTokens()
     {
         using var db = new TestDb();
-        db.Seed(JobRows.Product("A", "P"), JobRows.Token("t", "A"));
+        db.Seed(JobRows.Product("A", "P"), JobRows.Token("t", "A"), JobRows.Token("q", "A", "Q"));
         var repo = db.Get<IProductRepository>();
 
         Assert.False(await repo.UpdateProductInActive(new ProductViewModel { CompanyCode = "B", ProductCode = "P" }, "u"));
         Assert.True(await repo.UpdateProductInActive(new ProductViewModel { CompanyCode = "A", ProductCode = "P" }, "u"));
         Assert.False(db.Context.Products.AsNoTracking().Single().IsActive);
-        Assert.False(db.Context.TemplateTokens.AsNoTracking().Single().IsActive);
+        Assert.Equal([true, false], db.Context.TemplateTokens.AsNoTracking().OrderBy(t => t.Token).Select(t => t.IsActive));
     }
 
     [Fact]
@@ -91,7 +95,7 @@ public class ProductUserJobTests
             await repo.GetFirstTokenByCompanyCodeAsync("A"), await repo.GetCompanyCodeByTokenAsync("t2"), await repo.GetCompanyCodeByTokenAsync("x"),
             await repo.GetFirstTokenByCompanyCodeAsync("X"), (await repo.GetByProductCode("Q")).Token });
         Assert.Equal(3, await repo.CountTemplateToken());
-        Assert.Equal(["Q"], (await repo.GetByProductCodes(["Q", "R"])).Keys);
+        Assert.Equal(["P:t2", "Q:t3"], (await repo.GetByProductCodes(["P", "Q", "R"])).Select(p => p.Key + ":" + p.Value.Token));
     }
 
     [Fact]

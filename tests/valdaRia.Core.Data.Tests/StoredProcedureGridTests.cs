@@ -140,6 +140,7 @@ namespace valdaRia.Core.Data.Tests
             var rows = await repo.GetEmailReportSummaryXlsx("C1", new ReportQueryXlsx { StatusGroup = ["1", "3"], EndDate = D(4) }, default);
 
             Assert.Equal("D4,D1", Nos(rows, r => r.DocumentNo));
+            Assert.Equal(System.Data.ConnectionState.Closed, db.Connection.State);
             Assert.Null(await repo.GetEmailReportSummaryXlsx("NONE", new ReportQueryXlsx(), default));
         }
 

@@ -40,6 +40,7 @@ namespace valdaRia.Core.Data.Tests
             var rows = await db.Get<IStoreProcedureRepository>().DataGridDailyReport("C1", null, D(1), D(2));
 
             Assert.Equal("D1,D2,D4,D5,D3", Nos(rows, r => r.DocumentNo));
+            Assert.Equal(System.Data.ConnectionState.Closed, db.Connection.State);
         }
 
         [Fact]
