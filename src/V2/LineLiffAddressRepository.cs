@@ -24,12 +24,14 @@ namespace valdaRia.Core.Data.Repository.V2
         {
             try
             {
+                // Both saves run in one transaction, so the old default is unset only if the new
+                // row is saved too.
+                await using var transaction = await _dbContext.Database.BeginTransactionAsync();
+
                 //clear default first
-                if (address.IsPrimaryAddress)
+                if (address.IsPrimaryAddress && !await DisableDefaultAddress(address.LineUserId))
                 {
-                    // Unsetting the old default is saved on its own before the new row is added,
-                    // so if the add fails afterwards the user is left with no default address.
-                    await DisableDefaultAddress(address.LineUserId);
+                    return new LineLiffAddressResponse(valdaRia.Domain.Core.Enums.HttpStatusCode.NotImplemented, "Error occurred while saving address");
                 }
 
                 address.DateCreated = ZonedDateTimeHelper.Now;
@@ -38,6 +40,7 @@ namespace valdaRia.Core.Data.Repository.V2
 
                 if (await _dbContext.SaveChangesAsync() > 0)
                 {
+                    await transaction.CommitAsync();
                     return new LineLiffAddressResponse(address);
                 }
 
@@ -55,12 +58,15 @@ namespace valdaRia.Core.Data.Repository.V2
         public async Task<bool> UpdateAddressAsync(LineLiffAddress newAddress)
         {
             //clear default first
-            if (newAddress.IsPrimaryAddress)
+            if (newAddress.IsPrimaryAddress
+                && await _dbContext.LineLiffAddress.AnyAsync(it => it.LineUserId == newAddress.LineUserId && it.AddressId == newAddress.AddressId))
             {
                 // This clears every default of the user, including this same row; the update below
-                // sets the flag again, and if no row matches the key, the user ends up with no
-                // default.
-                await DisableDefaultAddress(newAddress.LineUserId);
+                // sets the flag again. A key that matches no row leaves the defaults as they are.
+                if (!await DisableDefaultAddress(newAddress.LineUserId))
+                {
+                    return false;
+                }
             }
 
             //find
@@ -132,14 +138,16 @@ namespace valdaRia.Core.Data.Repository.V2
         }
 
         /// <summary>
-        /// Moves every address saved under the guest GuId to the given user id; nothing here checks
-        /// whether that user already has a default address.
+        /// Moves every address saved under the guest GuId to the given user id; when that user
+        /// already has a default address, the guest's addresses come over as not primary.
         /// </summary>
         public async Task<bool> UpdateLineUserIdByGuestGuIdAsync(string lineUserId, Guid guestGuId)
         {
+            var hasDefault = await _dbContext.LineLiffAddress.AnyAsync(it => it.LineUserId == lineUserId && it.IsPrimaryAddress);
             var ret = await _dbContext.LineLiffAddress.Where(it => it.GuId == guestGuId)
                 .ExecuteUpdateAsync(setter => setter
                 .SetProperty(p => p.LineUserId, lineUserId)
+                .SetProperty(p => p.IsPrimaryAddress, p => p.IsPrimaryAddress && !hasDefault)
                 .SetProperty(p => p.DateModified, ZonedDateTimeHelper.Now)
                 );
             return ret > 0;
@@ -147,8 +155,8 @@ namespace valdaRia.Core.Data.Repository.V2
 
         /// <summary>
         /// Loads the tracked default rows and saves them, so it commits any other pending changes
-        /// in the context at the same time. Failures are only logged and false is returned, which
-        /// both callers ignore.
+        /// in the context at the same time. Failures are only logged and false is returned, on
+        /// which both callers stop.
         /// </summary>
         private async Task<bool> DisableDefaultAddress(string lineUserId)
         {
