@@ -21,7 +21,7 @@ namespace SqlServer
         private Type[] _types;
         private int _row;
 
-        // closeConnection: the stand-in to close with this reader (CommandBehavior.CloseConnection), or null.
+        // closeConnection: the stand-in that Close (which Dispose calls) closes too, for CommandBehavior.CloseConnection; or null.
         internal SqlServerStandInDataReader(SqliteDataReader inner, SqlServerStandIn closeConnection)
         {
             _inner = inner;
@@ -149,11 +149,7 @@ namespace SqlServer
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
-            {
-                _inner.Dispose();
-                _closeConnection?.Close();
-            }
+            if (disposing) _inner.Dispose();
             base.Dispose(disposing);
         }
 
