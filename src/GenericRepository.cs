@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using valdaRia.Domain.Core.Interfaces;
 using ZonedDateTime;
+using Exceptionless;
 using Mapster;
 
 namespace valdaRia.Core.Data.Repository
@@ -131,9 +132,9 @@ namespace valdaRia.Core.Data.Repository
         /// <summary>
         /// Mark delete state
         /// </summary>
-        public virtual void Remove(TEntity id)
+        public virtual void Remove(TEntity entity)
         {
-            DbSet.Remove(id);
+            DbSet.Remove(entity);
         }
 
         public virtual void Remove(IEnumerable<TEntity> entities)
@@ -162,7 +163,7 @@ namespace valdaRia.Core.Data.Repository
             {
                 return Db.SaveChanges();
             }
-            catch (DbUpdateException dbEx)
+            catch (DbUpdateException)
             {
                 // Runs only when the save fails with a database update error; it reports every
                 // tracked string longer than its configured max length, then the original
@@ -179,7 +180,7 @@ namespace valdaRia.Core.Data.Repository
             {
                 return await Db.SaveChangesAsync();
             }
-            catch (DbUpdateException dbEx)
+            catch (DbUpdateException)
             {
                 LogTruncationRisk();
                 throw;
@@ -202,7 +203,7 @@ namespace valdaRia.Core.Data.Repository
                         var maxLength = prop.Metadata.GetMaxLength();
                         if (maxLength.HasValue && value.Length > maxLength.Value)
                         {
-                            Exceptionless.ExceptionlessClientExtensions.CreateLog(Exceptionless.ExceptionlessClient.Default, $"SaveChangesAsync",$"String truncation risk: Entity '{entry.Entity.GetType().Name}' " +
+                            ExceptionlessClient.Default.CreateLog("SaveChangesAsync",$"String truncation risk: Entity '{entry.Entity.GetType().Name}' " +
                                 $"Property '{prop.Metadata.Name}' exceeds max length of {maxLength.Value}. " +
                                 $"Actual length: {value.Length}", Exceptionless.Logging.LogLevel.Error)
                             .AddTags("EFCore")

@@ -18,7 +18,7 @@ namespace valdaRia.Domain.Core.Interfaces
         IQueryable<TEntity> GetAll();
         IQueryable<TEntity> AsQueryable();
         void Update(TEntity obj);
-        void Remove(TEntity id);
+        void Remove(TEntity entity);
         void Remove(IEnumerable<TEntity> entities);
         int SaveChanges();
         Task<int> SaveChangesAsync();
