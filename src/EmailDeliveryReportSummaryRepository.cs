@@ -1,6 +1,7 @@
 using valdaRia.Core.Domain.Interfaces.V2;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Core.Domain.ViewModels.Emails;
+using valdaRia.Core.Domain.Models.Enums;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -70,7 +71,7 @@ namespace valdaRia.Core.Data.Repository
                 .Where(report => report.CompanyCode == companyCode
                     && report.DateSent >= dateLimit
                     && report.StatusId != 9999
-                    && report.StatusId != 2002);
+                    && report.StatusId != (int)DeliveryStatus.Completed);
 
             // The same inner join as the summary applies here, so a report without a matching
             // company row never appears in the detail list either.

@@ -144,7 +144,7 @@ namespace valdaRia.Core.Data.Repository
             // SaveChanges.
             return DbSet.Where(w =>
                                 w.EtaxNo == eTaxNo &&
-                                (w.StatusId >= 1006 && w.StatusId < 9100 || w.StatusId == 9999) &&
+                                (w.StatusId >= (int)JobStatus.Generated && w.StatusId < (int)JobStatus.Cancelled || w.StatusId == (int)JobStatus.Completed) &&
                                 w.EmailAddress1 != null
                                 &&  w.EmailStatusId == null).ToListAsync();
         }
@@ -155,7 +155,7 @@ namespace valdaRia.Core.Data.Repository
             // status.
             return DbSet.Where(w =>
                                 w.EtaxNo == eTaxNo &&
-                                (w.StatusId >= 1006 && w.StatusId < 9100 || w.StatusId == 9999) &&
+                                (w.StatusId >= (int)JobStatus.Generated && w.StatusId < (int)JobStatus.Cancelled || w.StatusId == (int)JobStatus.Completed) &&
                                 w.SmstelNo != null
                                 && w.SmsstatusId == null).ToListAsync();
         }
@@ -283,7 +283,7 @@ namespace valdaRia.Core.Data.Repository
             // Rows with a status under 2000 or exactly 9999 count as existing documents for this
             // company. Each incoming document adds one (number AND type) clause, all joined with
             // OR.
-            var predicate = PredicateBuilder.New<JobTaskDetail>(a => a.CompanyCode == companyCode && (a.StatusId < 2000 || a.StatusId == 9999));
+            var predicate = PredicateBuilder.New<JobTaskDetail>(a => a.CompanyCode == companyCode && (a.StatusId < (int)JobStatus.Failed || a.StatusId == (int)JobStatus.Completed));
             // The OR builder starts as false, so an empty Documents list matches no rows at all
             // rather than every row in the company.
             var orLambda = PredicateBuilder.New<JobTaskDetail>(false);
@@ -341,7 +341,7 @@ namespace valdaRia.Core.Data.Repository
                 .Where(it => it.CompanyCode == jobTask.CompanyCode
                     && documentNos.Contains(it.DocumentNo)
                     && documentTypes.Contains(it.DocumentType)
-                    && (it.StatusId < 2000 || it.StatusId == 9999)
+                    && (it.StatusId < (int)JobStatus.Failed || it.StatusId == (int)JobStatus.Completed)
                 );
 
             // Keeps one row per number and type pair, because a pair can already exist more than
@@ -520,7 +520,7 @@ namespace valdaRia.Core.Data.Repository
             query.FilterModel.Items = query.FilterModel.Items.Where(it => it.Field == "dateDocument").ToList();
 
             var response = await query
-                .CreateSqlStatement<JobTaskDetailSummaryDto>("[dbo].[JobTaskDetails]", "DocumentType", "DocumentType", $"CompanyCode = '{companyCode?.Replace("'", "''")}' AND StatusId = {9999}", true)
+                .CreateSqlStatement<JobTaskDetailSummaryDto>("[dbo].[JobTaskDetails]", "DocumentType", "DocumentType", $"CompanyCode = '{companyCode?.Replace("'", "''")}' AND StatusId = {(int)JobStatus.Completed}", true)
                 .ToMuiDataGridResponseAsync<JobTaskDetailSummaryDto>(this.Db, query);
 
             var items = response.Result.Select(it => new TextValue
@@ -583,7 +583,7 @@ namespace valdaRia.Core.Data.Repository
 
             return query.Where(w =>
                     !string.IsNullOrEmpty(w.ConversationId) &&
-                    w.StatusId == 9999 && w.RdstatusId.HasValue &&
+                    w.StatusId == (int)JobStatus.Completed && w.RdstatusId.HasValue &&
                     !excludeStatus.Contains(w.RdstatusId.Value) && w.DateRegenerated == null)
                 .Take(take)
                 .ToListAsync();

@@ -3,6 +3,7 @@ using System.Globalization;
 using Dapper;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models;
+using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Core.Domain.ViewModels;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Domain.Core.ViewModels;
@@ -153,9 +154,9 @@ public class JobTaskDetailV2Repository(
         var taskDetails = context.JobTaskDetails
             .Where(j => j.CompanyCode == companyCode
                         && j.SellerTaxNo == request.SellerTaxNo
-                        && (j.StatusId < 9100
+                        && (j.StatusId < (int)JobStatus.Cancelled
                             || j.StatusId
-                            == 9999))
+                            == (int)JobStatus.Completed))
             .AsQueryable();
 
         // A non-exact search matches any document number containing the given text.
@@ -186,9 +187,9 @@ public class JobTaskDetailV2Repository(
                 .Where(j => j.CompanyCode == companyCode
                             && j.SellerTaxNo == request.SellerTaxNo
                             && j.RefDocumentNo != null
-                            && (j.StatusId < 9100
+                            && (j.StatusId < (int)JobStatus.Cancelled
                                 || j.StatusId
-                                == 9999))
+                                == (int)JobStatus.Completed))
                 .Select(jd => jd.RefDocumentNo)
                 .Distinct()
                 .ToListAsync();
@@ -281,8 +282,8 @@ public class JobTaskDetailV2Repository(
         // Only documents with StatusId below 9100 or exactly 9999 count as existing, the same rule
         // the document search uses.
         var predicate = PredicateBuilder.New<JobTaskDetail>(d => d.CompanyCode == companyCode
-                                                                 && (d.StatusId < 9100
-                                                                     || d.StatusId == 9999));
+                                                                 && (d.StatusId < (int)JobStatus.Cancelled
+                                                                     || d.StatusId == (int)JobStatus.Completed));
         predicate = predicate.And(docPredicate);
 
 

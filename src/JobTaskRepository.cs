@@ -122,7 +122,7 @@ namespace valdaRia.Core.Data.Repository
             }
             else
             {
-                jobTasks = jobTasks.Where(x => x.StatusId > 9990 && x.StatusId <= 9999);    
+                jobTasks = jobTasks.Where(x => x.StatusId > 9990 && x.StatusId <= (int)JobStatus.Completed);    
             }
 
             // Oldest first, so jobs are processed in creation order.

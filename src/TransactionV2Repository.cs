@@ -1,6 +1,7 @@
 using Dapper;
 using valdaRia.Core.Domain.Core.Dtos;
 using valdaRia.Core.Domain.Interfaces;
+using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Domain.Core.ViewModels;
 using Microsoft.EntityFrameworkCore;
@@ -119,7 +120,7 @@ namespace valdaRia.Core.Data.Repository
 
             var totalTransaction = await DbContext.JobTaskDetails
                 .Where(jtd => jtd.CompanyCode == companyCode
-                           && jtd.StatusId == 9999
+                           && jtd.StatusId == (int)JobStatus.Completed
                            && jtd.DateCreated >= parsedDate.Value.start
                            && jtd.DateCreated < parsedDate.Value.end)
                 .CountAsync(cancellationToken);

@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using valdaRia.Core.Domain;
 using valdaRia.Core.Domain.Models;
+using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Domain.Core.Models;
 using valdaRia.Domain.Core.ViewModels;
 using System;
@@ -93,7 +94,7 @@ namespace valdaRia.Core.Data.Repository
                     DocumentNo = "Doc" + (i + 1).ToString().PadLeft(3, '0'),
                     DocumentType = "Type",
                     JobOrderNo = "J",
-                    StatusId = 4001
+                    StatusId = (int)TransferRdStatus.Signed
                 });
             }
             return items;
