@@ -112,8 +112,7 @@ namespace valdaRia.Core.Data.Repository
             }
             Db.Add(company);
             // Returns null instead of the entity when nothing was written.
-            var saveChangesAsync = await Db.SaveChangesAsync();
-            if (saveChangesAsync > 0)
+            if (await Db.SaveChangesAsync() > 0)
                 return company;
 
             return null;
@@ -172,9 +171,8 @@ namespace valdaRia.Core.Data.Repository
                 }
             }
             Db.Update(company);
-            var saveChangesAsync = await Db.SaveChangesAsync();
             // Returns null when SaveChanges reports no rows written.
-            if (saveChangesAsync > 0)
+            if (await Db.SaveChangesAsync() > 0)
                 return company;
 
             return null;
@@ -198,8 +196,7 @@ namespace valdaRia.Core.Data.Repository
             {
                 company.LineLiff = lineLiff;
                 Db.Update(company);
-                var saveChangesAsync = await Db.SaveChangesAsync();
-                if (saveChangesAsync > 0)
+                if (await Db.SaveChangesAsync() > 0)
                     return company;
                 return null;
             }

@@ -62,9 +62,8 @@ namespace valdaRia.Core.Data.Repository
             }
             // Starts from the number of matching codes; with 12 codes under "AB" the first
             // candidate is "AB00012".
-            var countAll = await query.AsNoTracking().CountAsync(cancellationToken);
-            int count = countAll;
-            string result = ""; ;
+            int count = await query.AsNoTracking().CountAsync(cancellationToken);
+            string result = "";
             // Increments until a free code is found, covering gaps left by deleted or hand-made
             // codes. The returned count is one past the number used, e.g. ("AB00012", 13).
             do

@@ -385,7 +385,7 @@ namespace valdaRia.Core.Data.Repository
             var predicate = PredicateBuilder.New<JobTaskDetail>(i => i.EtaxNo == etaxNo && documents.Contains(i.DocumentNo));
 
             var sql = CreateSqlStatement(query => query.Where(predicate));
-            sql += "CreatedBy = '" + "RETRY" + "' ";
+            sql += "CreatedBy = 'RETRY' ";
 
             return await Db.Database.ExecuteSqlRawAsync(sql);
         }

@@ -107,36 +107,35 @@ public class JobTaskDetailV2Repository(
         // non-empty; several filters combine with AND.
         if (request.TransferRdStatus?.Length > 0)
         {
-            result = result.Where(c => request.TransferRdStatus.Contains((int)c.TransferRdStatus)).ToList();
+            result = result.Where(c => request.TransferRdStatus.Contains(c.TransferRdStatus)).ToList();
         }
 
         if (request.SmsDeliveryStatus?.Length > 0)
         {
-            result = result.Where(c => request.SmsDeliveryStatus.Contains((int)c.SmsDeliveryStatus)).ToList();
+            result = result.Where(c => request.SmsDeliveryStatus.Contains(c.SmsDeliveryStatus)).ToList();
         }
 
         if (request.EmailDeliveryStatus?.Length > 0)
         {
-            result = result.Where(c => request.EmailDeliveryStatus.Contains((int)c.EmailDeliveryStatus)).ToList();
+            result = result.Where(c => request.EmailDeliveryStatus.Contains(c.EmailDeliveryStatus)).ToList();
         }
 
         if (request.XmlStatus?.Length > 0)
         {
-            result = result.Where(c => request.XmlStatus.Contains((int)c.XmlStatus)).ToList();
+            result = result.Where(c => request.XmlStatus.Contains(c.XmlStatus)).ToList();
         }
 
         if (request.PdfStatus?.Length > 0)
         {
-            result = result.Where(c => request.PdfStatus.Contains((int)c.PdfStatus)).ToList();
+            result = result.Where(c => request.PdfStatus.Contains(c.PdfStatus)).ToList();
         }
 
-        return result.ToList();
+        return result;
     }
 
     public async Task<List<ReportJobTaskDetailWithCancelHistory>> GetJobTaskByDateDocumentAsync(string companyCode,DateTime startDate, DateTime endDate)
     {
-        var result = await storeProcedureRepository.GetReportJobTaskDetailWithCancelHistoriesAsync(companyCode, startDate, endDate);
-        return  result;
+        return await storeProcedureRepository.GetReportJobTaskDetailWithCancelHistoriesAsync(companyCode, startDate, endDate);
     }
 
     public async Task<List<JobTaskDetailDto>?> GetLatestJobTaskDetailsByDocumentNo(string companyCode,

@@ -251,11 +251,7 @@ namespace valdaRia.Core.Data.Repository
             // read, and disposing the grid reader releases them.
             using var gridReader = await DbContext.Database.GetDbConnection()
                                     .QueryMultipleAsync("[dbo].[DataGrid_TransferRd]", sp, commandType: CommandType.StoredProcedure);
-            var queryResult = gridReader.Read<TransferDeliveryReportV2>();
-
-            var listRd = queryResult.ToList();
-
-            return listRd;
+            return gridReader.Read<TransferDeliveryReportV2>().ToList();
         }
 
     }
