@@ -270,7 +270,7 @@ namespace valdaRia.Core.Data.Repository
                         .Select(g => new
                         {
                             DocumentNo = g.Key.Id,
-                            TyperCode = g.Key.TypeCode,
+                            TypeCode = g.Key.TypeCode,
                             Count = g.Count()
                         })
                         .Where(g => g.Count > 1);

@@ -102,20 +102,20 @@ public class SyncfusionDataAdapter<T> where T : class
             {
                 if (predicate.IsComplex)
                 {
-                    List<string> statements2 = new();
+                    List<string> groupStatements = new();
                     foreach (var item in predicate.Predicates!)
                     {
                         // A group with no known field adds no condition.
                         var statement = CreateWhereStatement(item);
                         if (statement != string.Empty)
                         {
-                            statements2.Add($"({statement})");
+                            groupStatements.Add($"({statement})");
                         }
                     }
 
-                    if (statements2.Count > 0)
+                    if (groupStatements.Count > 0)
                     {
-                        statements.Add($"({string.Join($" {SqlCondition(predicate.Condition)} ", statements2)})");
+                        statements.Add($"({string.Join($" {SqlCondition(predicate.Condition)} ", groupStatements)})");
                     }
                 }
                 else

@@ -146,15 +146,13 @@ namespace valdaRia.Core.Data.Repository
                 sp.Add("@StatusFilter", rdStatusCode);
             }
 
-            // Despite its name, this variable holds the issueDate lower bound; the next one holds
-            // the upper bound.
-            string? dateProcessed = query.FilterModel.Items.Where(it => it.Field == "issueDate" && it.Operator == "onOrAfter").FirstOrDefault()?.Value?.ToString();
-            string? issueDate = query.FilterModel.Items.Where(it => it.Field == "issueDate" && it.Operator == "onOrBefore").FirstOrDefault()?.Value?.ToString();
+            string? issueDateStart = query.FilterModel.Items.Where(it => it.Field == "issueDate" && it.Operator == "onOrAfter").FirstOrDefault()?.Value?.ToString();
+            string? issueDateEnd = query.FilterModel.Items.Where(it => it.Field == "issueDate" && it.Operator == "onOrBefore").FirstOrDefault()?.Value?.ToString();
             // The date range is sent only when both ends are present; a single bound is dropped.
-            if (!string.IsNullOrEmpty(dateProcessed) && !string.IsNullOrEmpty(issueDate))
+            if (!string.IsNullOrEmpty(issueDateStart) && !string.IsNullOrEmpty(issueDateEnd))
             {
-                sp.Add("@DateStart", dateProcessed);
-                sp.Add("@DateEnd", issueDate);
+                sp.Add("@DateStart", issueDateStart);
+                sp.Add("@DateEnd", issueDateEnd);
             }
             
             // Xử lý Keyword Search

@@ -71,7 +71,7 @@ namespace valdaRia.Core.Data.Repository.V2
 
             //find
             //update data
-            var new_qy = await _dbContext.LineLiffAddress.Where(it => it.LineUserId == newAddress.LineUserId && it.AddressId == newAddress.AddressId)
+            var updatedRows = await _dbContext.LineLiffAddress.Where(it => it.LineUserId == newAddress.LineUserId && it.AddressId == newAddress.AddressId)
                  .ExecuteUpdateAsync(setter => setter
                  .SetProperty(p => p.RecipientName, newAddress.RecipientName)
                  .SetProperty(p => p.RecipientDepartment, newAddress.RecipientDepartment)
@@ -97,7 +97,7 @@ namespace valdaRia.Core.Data.Repository.V2
                  );
 
             // A zero count means no row matched both the user id and the address id.
-            return new_qy > 0;
+            return updatedRows > 0;
         }
 
         public async Task<bool> DeleteAddressByKeyAsync(string lineUserId, long addressId)
