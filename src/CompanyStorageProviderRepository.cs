@@ -40,11 +40,6 @@ public class CompanyStorageProviderRepository : ICompanyStorageProviderRepositor
     public async Task<CompanyStorageProvider> GetByCompanyCodeAsync(string companyCode, CancellationToken cancellationToken)
     {
         // Returns null when the company has no provider row.
-        var companyStorage = await DbContext.CompanyStorageProviders.AsNoTracking().FirstOrDefaultAsync(c => c.CompanyCode == companyCode, cancellationToken);
-        if (companyStorage != null)
-        {
-            return companyStorage;
-        }
-        return null;
+        return await DbContext.CompanyStorageProviders.AsNoTracking().FirstOrDefaultAsync(c => c.CompanyCode == companyCode, cancellationToken);
     }
 }
