@@ -199,13 +199,14 @@ namespace valdaRia.Core.Data.Repository
                 // Each token in the request is written to its own row of the product's key, in row
                 // order; a token with no row left gets a new, active one. This throws if the token
                 // list is null.
+                var templateTokens = await Db.TemplateTokens.Where(w => w.CompanyCode == productData.CompanyCode
+                                                                     && w.ProductCode == productData.ProductCode
+                                                                     && w.TemplateNo == productData.TemplateNo)
+                                                            .OrderBy(w => w.Id).ToListAsync();
                 var tokenIndex = 0;
                 foreach (var token in productData.TemplateTokens)
                 {
-                    var templateToken = await Db.TemplateTokens.Where(w => w.CompanyCode == productData.CompanyCode
-                                                                        && w.ProductCode == productData.ProductCode
-                                                                        && w.TemplateNo == productData.TemplateNo)
-                                                               .OrderBy(w => w.Id).Skip(tokenIndex++).FirstOrDefaultAsync()
+                    var templateToken = templateTokens.ElementAtOrDefault(tokenIndex++)
                                         ?? Db.Add(new TemplateToken { CompanyCode = productData.CompanyCode, ProductCode = productData.ProductCode,
                                                                       TemplateNo = productData.TemplateNo, IsActive = true, DateCreated = today, CreatedBy = user }).Entity;
 
